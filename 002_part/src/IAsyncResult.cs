@@ -1,0 +1,7 @@
+using System;
+
+public interface IAsyncResult
+{
+    int ResponseCode { get; }
+    object AsyncState { get; }
+}

@@ -1,0 +1,8 @@
+using System;
+
+public enum LogContainer
+{
+    Screen,
+    File,
+    Console
+}

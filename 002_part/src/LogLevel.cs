@@ -1,0 +1,8 @@
+public enum LogLevel
+{
+    OFF,
+    ERROR,
+    WARNING,
+    INFO,
+    ALL
+}

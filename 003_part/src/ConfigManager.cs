@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ConfigManager : TSingleton<ConfigManager>
+{
+	public NPCConfig NPCCfg = new NPCConfig();
+}

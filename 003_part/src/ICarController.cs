@@ -1,0 +1,6 @@
+public interface ICarController
+{
+	string Type { get;}
+	void Init(Car car);
+	void Update(); 
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class Arrow : MonoBehaviour {
+
+	void Start () {
+	
+	}
+	
+	void Update () {
+	
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class Trap
+{
+public float Dis;
+    public int Line;
+    public RacewayObject racewayObject;
+}
