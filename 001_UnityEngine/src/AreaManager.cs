@@ -164,7 +164,7 @@ public class AreaManager
         if (nextBo != null && nextBo.ParentSceneSetting != null)
         {
             nextBo.ParentSceneSetting.LoadRenderSettings();
-            if (GameApp.Instance.CurPlatform == GameApp.Platform.Mobile)
+            if (GameApp.Instance.CurPlatform != GameApp.Platform.Windows)
             {
                 if (nextBo.ParentSceneSetting.LightsObj != null)
                 {
@@ -408,7 +408,7 @@ public class AreaManager
     private void OnSceneCreated(string sceneName, Transform sceneObj)
     {
         string areaName = sceneName.Substring(0, sceneName.IndexOf('_'));
-        if (GameApp.Instance.CurPlatform == GameApp.Platform.Mobile)
+        if (GameApp.Instance.CurPlatform != GameApp.Platform.Windows)
         {
             SceneSetting ss = sceneObj.GetComponent<SceneSetting>();
             if (ss != null)

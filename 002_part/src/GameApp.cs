@@ -88,6 +88,7 @@ public class GameApp : MonoBehaviour
     {
 
         Utility.Instance.Init(this.transform);
+        SetScript(new Script());
         Root.Instance.Init(this.gameObject, () =>
         {
             if (Root.Instance.LuaScript != null)

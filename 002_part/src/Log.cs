@@ -3,6 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Holds one log entry exactly as it was passed in, with the time kept as text.
 /// </summary>
+[System.Serializable]
 public class Log
 {
     public LogLevel Level;

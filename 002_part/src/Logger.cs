@@ -3,46 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-#region LogLevel
-
-[Serializable]
-public enum LogLevel
-{
-    INFO,
-    WARNING,
-    ERROR,
-    OFF
-}
-
-#endregion LogLevel
-
-#region Log
-
-[Serializable]
-public class Log
-{
-    #region info
-
-    public LogLevel Level;
-    public string Region;
-    public string Time;
-    public string Info;
-    public string StackTrace;
-
-    public Log(LogLevel level, string time, string region, string info, string stackTrace)
-    {
-        Level = level;
-        Region = region;
-        Time = time;
-        Info = info;
-        StackTrace = stackTrace;
-    }
-
-    #endregion info
-}
-
-#endregion Log
-
 public class Logger : MonoBehaviour
 {
     #region 测试数据

@@ -228,12 +228,12 @@ public class Car
                 Effects[Info.Setting.FX.BrakeLightDataName].Stop();
         }
     }
-    public void ToggleLeftTurnLight(bool on)
+    public void ToggleLeftTurnLight(bool light)
     {
         if (Effects == null)
             return;
 
-        if (on)
+        if (light)
         {
             if (!string.IsNullOrEmpty(Info.Setting.FX.TurnLightDataName + "Left") && Effects.ContainsKey(Info.Setting.FX.TurnLightDataName + "Left"))
                 Effects[Info.Setting.FX.TurnLightDataName + "Left"].Play();
@@ -244,12 +244,12 @@ public class Car
                 Effects[Info.Setting.FX.TurnLightDataName + "Left"].Stop();
         }
     }
-    public void ToggleRightTurnLight(bool on)
+    public void ToggleRightTurnLight(bool light)
     {
         if (Effects == null)
             return;
 
-        if (on)
+        if (light)
         {
             if (!string.IsNullOrEmpty(Info.Setting.FX.TurnLightDataName + "Right") && Effects.ContainsKey(Info.Setting.FX.TurnLightDataName + "Right"))
                 Effects[Info.Setting.FX.TurnLightDataName + "Right"].Play();

@@ -1,6 +1,5 @@
 #region
 using System;
-using Effect;
 using UnityEngine;
 using Object = UnityEngine.Object;
 #endregion

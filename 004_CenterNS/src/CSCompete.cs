@@ -115,12 +115,25 @@ public class CSCompete
     protected virtual void OnPlayerArriveCP(){}
     protected virtual void OnMatchArriveCP(){}
 
+    /// <summary>
+    /// A pass gate is a collider whose name starts with "PassPoint", as PlayManager recognises it.
+    /// </summary>
     private void OnPlayerRaycastHit(RaycastHit hit)
     {
         Debug.Log("OnPlayerRaycastHit   :  " + hit.transform.name);
+        if (hit.collider.name.StartsWith("PassPoint"))
+        {
+            _playerArriveCP = true;
+            OnPlayerArriveCP();
+        }
     }
 
     private void OnMatchRaycastHit(RaycastHit hit)
     {
+        if (hit.collider.name.StartsWith("PassPoint"))
+        {
+            _matchArriveCP = true;
+            OnMatchArriveCP();
+        }
     }
 }

@@ -34,7 +34,17 @@ public class CSCompeteAI3 : CSCompete
             return;
         }
 
-        if (!_start || _shutDown)
+        // No start gate: the chase starts on the first Update that finds the match car.
+        if (!_start)
+        {
+            if (CSCompeteManager.Instance.CSCompeteAddHander != null)
+            {
+                CSCompeteManager.Instance.CSCompeteAddHander(ID, CType);
+            }
+            _start = true;
+        }
+
+        if (_shutDown)
         {
             return;
         }

@@ -162,7 +162,7 @@ public class CarController
 		}
 	}
 
-	public void ToggleLimiteMode(bool on, float speed)
+	public void ToggleLimiteMode(bool on, float speed = 0f)
 	{
 		if (on)
 		{

@@ -66,7 +66,7 @@ public class CarRule
                 RoadObstacleManager.Instance.GetRoadblock++;
             }
         }
-        else if (_car.CurCtrllerType >= GameCar.ControllerType.NPC)
+        else if (_car.CurCtrllerType >= GameCar.ControllerType.NPC1)
         {
             OnArriveMarkPoint(_car.GUID, hit);
         }

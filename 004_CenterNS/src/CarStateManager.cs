@@ -106,7 +106,7 @@ public class CarStateManager
     /// <summary>
     /// 改變車道結果
     /// </summary>
-    public Car.TurnResult DriftResult = Car.TurnResult.NONE;
+    public Car.TurnResult DriftResult = Car.TurnResult.Bad;
 
     /// <summary>
     /// 紀錄上個車道

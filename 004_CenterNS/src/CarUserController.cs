@@ -21,19 +21,19 @@ public class CarUserController : CarController
 				}
 				if (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.LeftArrow))
 				{
-					_car.TriggerLeft(bTrigger: true);
+					_car.TriggerLeft(down: true);
 				}
 				else if (Input.GetKeyUp(KeyCode.A) || Input.GetKeyUp(KeyCode.LeftArrow))
 				{
-					_car.TriggerLeft(bTrigger: false);
+					_car.TriggerLeft(down: false);
 				}
 				else if (Input.GetKeyDown(KeyCode.D) || Input.GetKeyDown(KeyCode.RightArrow))
 				{
-					_car.TriggerRight(bTrigger: true);
+					_car.TriggerRight(down: true);
 				}
 				else if (Input.GetKeyUp(KeyCode.D) || Input.GetKeyUp(KeyCode.RightArrow))
 				{
-					_car.TriggerRight(bTrigger: false);
+					_car.TriggerRight(down: false);
 				}
 			}
 			base.Update();

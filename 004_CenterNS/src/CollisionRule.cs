@@ -107,7 +107,8 @@ public class CollisionRule
                     }
                     else
                     {
-                        ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
+                        if (ThisCar.StateMgr.HitOtherCarHander != null)
+                            ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
                     }
                 }
                 if (OtherCar.StateMgr.NosHitOtherHander != null)
@@ -118,7 +119,8 @@ public class CollisionRule
                     }
                     else
                     {
-                        OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
+                        if (OtherCar.StateMgr.HitOtherCarHander != null)
+                            OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
                     }
                 }
                 RuleManager.Instance.Remove(ThisCar.GUID);
@@ -149,7 +151,8 @@ public class CollisionRule
                 }
                 else
                 {
-                    ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
+                    if (ThisCar.StateMgr.HitOtherCarHander != null)
+                        ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
                 }
             }
             if (OtherCar.StateMgr.NosHitOtherHander != null)
@@ -160,7 +163,8 @@ public class CollisionRule
                 }
                 else
                 {
-                    OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
+                    if (OtherCar.StateMgr.HitOtherCarHander != null)
+                        OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
                 }
             }
             RuleManager.Instance.Remove(ThisCar.GUID);
@@ -198,7 +202,8 @@ public class CollisionRule
                 }
                 else
                 {
-                    ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
+                    if (ThisCar.StateMgr.HitOtherCarHander != null)
+                        ThisCar.StateMgr.HitOtherCarHander(OtherCar, GameCar.HitCarPart.MAX);
                 }
             }
             if (OtherCar.StateMgr.NosHitOtherHander != null)
@@ -209,7 +214,8 @@ public class CollisionRule
                 }
                 else
                 {
-                    OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
+                    if (OtherCar.StateMgr.HitOtherCarHander != null)
+                        OtherCar.StateMgr.HitOtherCarHander(ThisCar, GameCar.HitCarPart.MAX);
                 }
             }
             RuleManager.Instance.Remove(ThisCar.GUID);
@@ -451,7 +457,7 @@ public class CollisionRule
                 _punishTime = activeCar.Info.Setting.Attr.Handling;
                 if (passiveCar.StateMgr.NosHitOtherHander != null)
                 {
-                    if (activeCar.CurCtrllerType <= GameCar.ControllerType.PCSingle)
+                    if (activeCar.CurCtrllerType <= GameCar.ControllerType.NPC3)
                     {
                         passiveCar.CStatus.CrashCars++;
                     }
@@ -461,7 +467,7 @@ public class CollisionRule
                     passiveCar.StateMgr.NosHitOtherHander(activeCar, part2);
                 }
             }
-            else if (passiveCar.CurCtrllerType > GameCar.ControllerType.PCSingle)
+            else if (passiveCar.CurCtrllerType > GameCar.ControllerType.NPC3)
             {
                 if (passiveCar.Info.Status.LaneIndex != 0 && passiveCar.Info.Status.LaneIndex != 3)
                 {
@@ -526,7 +532,7 @@ public class CollisionRule
             passiveCar.AudioMgr.PlayAudio(activeCar.Info.Setting.SFX.HitSide, true);
             if (activeCar.StateMgr.NosHitOtherHander != null)
             {
-                if (passiveCar.CurCtrllerType <= GameCar.ControllerType.PCSingle)
+                if (passiveCar.CurCtrllerType <= GameCar.ControllerType.NPC3)
                 {
                     activeCar.CStatus.CrashCars++;
                 }

@@ -534,12 +534,12 @@ public class GameCar : Car
         {
 			if (StateMgr.IsReadyForPerfect && prefect)
 			{
-				StateMgr.DriftResult = TurnResult.Prefect;
+				StateMgr.DriftResult = TurnResult.Perfect;
 				StateMgr.IsReadyForPerfect = false;
 			}
 			else
 			{
-				StateMgr.DriftResult = TurnResult.Normal;
+				StateMgr.DriftResult = TurnResult.Good;
 			}
 
             Info.Status.InfiniteLimit = true;

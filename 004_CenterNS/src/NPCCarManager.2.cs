@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-using Area;
-
 class PreloadCarTask : Task
 {
     public string CarDataName = "";

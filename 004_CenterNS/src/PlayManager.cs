@@ -173,7 +173,7 @@ public class PlayManager
         {
             for (int i = 0; i < _passPointInfoList.Count; i++)
             {
-                if (_passPointInfoList[i].Type == PassPointInfo.PointType.Terminal)
+                if (_passPointInfoList[i].Type == PassPointInfo.PointType.TerminalPoint)
                 {
                     TerminalPointPassID = i;
                     break;
@@ -380,13 +380,13 @@ public class PlayManager
             case PassPointInfo.PointType.Null:
                 break;
 
-            case PassPointInfo.PointType.Check:
+            case PassPointInfo.PointType.CheckPoint:
                 _playerCar.CStatus.CountdownTime += _passCountDown * _passPointInfoList[passID].CountDownRadio;
                 _playerCar.Info.Status.CheckPoint++;
                 _playerCar.EventListener.OnArriveCheckPoint();
                 break;
 
-            case PassPointInfo.PointType.Terminal:
+            case PassPointInfo.PointType.TerminalPoint:
                 {
                     if (PlayerCarArriveTerminalHander != null)
                         PlayerCarArriveTerminalHander();
@@ -415,11 +415,11 @@ public class PlayManager
                     AreaManager.Instance.ReturnPassPointNullToPool(go0);
                     AreaManager.Instance.ReturnPassPointNullToPool(go1);
                     break;
-                case PassPointInfo.PointType.Check:
+                case PassPointInfo.PointType.CheckPoint:
                     AreaManager.Instance.ReturnPassPointCheckToPool(go0);
                     AreaManager.Instance.ReturnPassPointCheckToPool(go1);
                     break;
-                case PassPointInfo.PointType.Terminal:
+                case PassPointInfo.PointType.TerminalPoint:
                     AreaManager.Instance.ReturnPassPointTerminalToPool(go0);
                     AreaManager.Instance.ReturnPassPointTerminalToPool(go1);
                     break;
@@ -452,12 +452,12 @@ public class PlayManager
             case PassPointInfo.PointType.Null:
                 break;
             
-            case PassPointInfo.PointType.Check:
+            case PassPointInfo.PointType.CheckPoint:
                 _matchCar.CStatus.CountdownTime += _passCountDown * _passPointInfoList[passID].CountDownRadio;
                 _matchCar.EventListener.OnArriveCheckPoint();
                 break;
             
-            case PassPointInfo.PointType.Terminal:
+            case PassPointInfo.PointType.TerminalPoint:
                 _matchArriveTerminalPoint = true;
                 break;          
         }
@@ -475,11 +475,11 @@ public class PlayManager
                     AreaManager.Instance.ReturnPassPointNullToPool(go0);
                     AreaManager.Instance.ReturnPassPointNullToPool(go1);
                     break;
-                case PassPointInfo.PointType.Check:
+                case PassPointInfo.PointType.CheckPoint:
                     AreaManager.Instance.ReturnPassPointCheckToPool(go0);
                     AreaManager.Instance.ReturnPassPointCheckToPool(go1);
                     break;
-                case PassPointInfo.PointType.Terminal:
+                case PassPointInfo.PointType.TerminalPoint:
                     AreaManager.Instance.ReturnPassPointTerminalToPool(go0);
                     AreaManager.Instance.ReturnPassPointTerminalToPool(go1);
                     break;

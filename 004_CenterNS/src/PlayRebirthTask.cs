@@ -1,5 +1,3 @@
-using Entity;
-
 public class PlayRebirthTask : Task
 {
     private GameCar _playerCar;

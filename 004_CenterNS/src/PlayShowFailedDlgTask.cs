@@ -1,5 +1,3 @@
-using Entity;
-
 public class PlayShowFailedDlgTask : Task
 {
 	private PlayManager.PlayTaskType _ptt;

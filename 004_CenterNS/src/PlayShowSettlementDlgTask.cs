@@ -1,5 +1,3 @@
-using Entity;
-
 public class PlayShowSettlementDlgTask : Task
 {
 	private PlayManager.PlayTaskType _ptt;

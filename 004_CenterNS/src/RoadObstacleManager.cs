@@ -1,11 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Area;
 using UnityEngine;
-using Entity;
-using Effect;
-using Simple;
 
 //临时记录障碍物生成的配置
 public class RoadObstacleSpawnSetting

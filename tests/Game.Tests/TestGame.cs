@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+
+/// <summary>
+/// Boots the game as the example host does, from a data root of the test's own: a copy of the
+/// repository's Build/ and Data/ that the test may edit, and a fresh folder for PlayerPrefs.
+/// </summary>
+static class TestGame
+{
+    public const float Frame = 1f / 30f;
+
+    public static string Root;
+
+    public static string RepoRoot
+    {
+        get
+        {
+            string dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Game.csproj")))
+            {
+                dir = Path.GetDirectoryName(dir);
+            }
+            return dir;
+        }
+    }
+
+    /// <summary>A new data root; persistent names the PlayerPrefs folder to share with another start.</summary>
+    public static string NewDataRoot(string persistent = null)
+    {
+        Root = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Copy(Path.Combine(RepoRoot, "Build"), Path.Combine(Root, "Build"));
+        Copy(Path.Combine(RepoRoot, "Data"), Path.Combine(Root, "Data"));
+        EngineHost.DataRoot = Root;
+        EngineHost.PersistentDataPath = persistent ?? Path.Combine(Root, "persistent");
+        return EngineHost.PersistentDataPath;
+    }
+
+    static void Copy(string from, string to)
+    {
+        foreach (string file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(to, Path.GetRelativePath(from, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
+    }
+
+    public static string ScriptFile(string name)
+    {
+        return Path.Combine(Root, "Data", "script", name);
+    }
+
+    /// <summary>Sets a race.csv setting.</summary>
+    public static void SetRace(string key, string value)
+    {
+        string[] lines = File.ReadAllLines(ScriptFile("race.csv"));
+        File.WriteAllLines(ScriptFile("race.csv"), lines.Select(l => l.StartsWith(key + ",") ? key + "," + value : l));
+    }
+
+    public static void AddRows(string file, params string[] rows)
+    {
+        File.AppendAllLines(ScriptFile(file), rows);
+    }
+
+    /// <summary>Loads the startup layout; with a track, the start runs a race on the demo track.</summary>
+    public static void Boot(bool track)
+    {
+        if (track)
+        {
+            DemoTrack.Register();
+        }
+        EngineHost.LoadLayout(Path.Combine("Data", "layout", "Startup.txt"));
+    }
+
+    public static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += Frame)
+        {
+            EngineHost.Step(Frame);
+        }
+    }
+
+    public static bool RunUntil(Func<bool> done, float maxSeconds)
+    {
+        for (float t = 0; t < maxSeconds; t += Frame)
+        {
+            if (done())
+            {
+                return true;
+            }
+            EngineHost.Step(Frame);
+        }
+        return done();
+    }
+
+    public static GameCar Player
+    {
+        get { return GameCarManager.Instance.GetCar(GameCarManager.PlayerCarGUID); }
+    }
+
+    /// <summary>A new data root, the start with the demo track, run until the race has started.</summary>
+    public static GameCar StartRace()
+    {
+        if (Root == null)
+        {
+            NewDataRoot();
+        }
+        Boot(true);
+        if (!RunUntil(() => Player != null && Player.IsStart, 60))
+        {
+            throw new TimeoutException("The race did not start");
+        }
+        return Player;
+    }
+
+    /// <summary>Tap a key: pressed on the next frame, released on the one after.</summary>
+    public static void Tap(KeyCode key)
+    {
+        EngineHost.Press(key);
+        EngineHost.Step(Frame);
+        EngineHost.Release(key);
+        EngineHost.Step(Frame);
+    }
+}
