@@ -100,19 +100,48 @@ static class TestGame
         get { return GameCarManager.Instance.GetCar(GameCarManager.PlayerCarGUID); }
     }
 
-    /// <summary>A new data root, the start with the demo track, run until the race has started.</summary>
+    /// <summary>The start with the demo track, run until the race has started.</summary>
     public static GameCar StartRace()
     {
-        if (Root == null)
-        {
-            NewDataRoot();
-        }
         Boot(true);
+        return WaitForRace();
+    }
+
+    public static GameCar WaitForRace()
+    {
         if (!RunUntil(() => Player != null && Player.IsStart, 60))
         {
             throw new TimeoutException("The race did not start");
         }
         return Player;
+    }
+
+    /// <summary>Traffic faster than the player, so it pulls away instead of meeting the player's car.</summary>
+    public static void FastTraffic()
+    {
+        SetRace("NpcTrafficSpeedMax", "400");
+        SetRace("NpcAISpeedMax", "400");
+    }
+
+    /// <summary>A traffic car on the road (oncoming if reverse), once NPCCarManager has started one.</summary>
+    public static GameCar RunningTraffic(bool reverse = false)
+    {
+        GameCar found = null;
+        RunUntil(() => (found = GameCarManager.Instance.GetCarList().Select(GameCarManager.Instance.GetCar)
+            .FirstOrDefault(c => c.IsStart && c.Info.Status.Reverse == reverse && c.CarObj.transform.parent.name == "NPC_Runtime")) != null, 30);
+        return found;
+    }
+
+    /// <summary>Puts a started car on the player's road, distance metres ahead, in the given lane.</summary>
+    public static void PlaceAhead(GameCar car, float distance, int lane)
+    {
+        RacewayObject raceway;
+        float mileage;
+        Player.RequestRaceway(distance, out raceway, out mileage);
+        car.Info.Status.CurRacewayObj = raceway;
+        car.Info.Status.CurRacewayMileage = mileage;
+        car.Info.Status.LaneIndex = lane;
+        car.Info.Status.HorizontalPosition = lane;
     }
 
     /// <summary>Tap a key: pressed on the next frame, released on the one after.</summary>

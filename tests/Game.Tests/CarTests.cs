@@ -1,0 +1,111 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 5, 6 and 13: the player car, traffic and AI drivers, skills.</summary>
+public class CarTests
+{
+    [Fact]
+    public void ThePlayerCarDrivesChangesLaneByKeyAndFiresNOS()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        GameCar player = TestGame.StartRace();
+        Assert.True(player.IsControlled);
+
+        TestGame.Run(3);
+        Assert.True(player.Info.Status.Speed > 100f);
+        Assert.True(player.Info.Status.Speed <= player.Info.Setting.Attr.SpeedMax);
+        Assert.True(player.Info.Status.Mileage > 50f);
+
+        TestGame.Tap(KeyCode.D);
+        Assert.Equal("CarChangeLaneState", player.StateMgr.CurStateId);
+        Assert.Equal(2, player.Info.Status.LaneIndex);
+        Assert.True(TestGame.RunUntil(() => player.StateMgr.CurStateId == "CarRunState", 2));
+        Assert.Equal(0.5f * DemoTrack.LaneWidth, player.CarObj.transform.position.x, 1);
+        TestGame.Tap(KeyCode.LeftArrow);
+        Assert.Equal(1, player.Info.Status.LaneIndex);
+
+        TestGame.Tap(KeyCode.W);
+        Assert.False(player.CurNOS.IsPlaying);
+        Assert.True(TestGame.RunUntil(() => player.CurNOS.PlayDeltaTime > player.CurNOS.NOSCD, 15));
+        TestGame.Tap(KeyCode.UpArrow);
+        Assert.True(player.CurNOS.IsPlaying);
+        Assert.True(player.Info.Status.AttrBuff.SpeedMaxAddtion > 0f);
+        Assert.True(TestGame.RunUntil(() => player.Info.Status.Speed > player.Info.Setting.Attr.SpeedMax, 3));
+        Assert.True(TestGame.RunUntil(() => !player.CurNOS.IsPlaying, 10));
+        Assert.Equal(0f, player.Info.Status.AttrBuff.SpeedMaxAddtion);
+        float fuel = player.CurNOS.PlayDeltaTime;
+        TestGame.Run(1);
+        Assert.True(player.CurNOS.PlayDeltaTime > fuel);
+    }
+
+    [Fact]
+    public void AtLifeZeroThePlayerIsRebornAndDrivesOn()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        GameCar player = TestGame.StartRace();
+        TestGame.Run(1);
+
+        player.CStatus.Life = 0;
+        TestGame.Run(TestGame.Frame);
+        Assert.Equal("CarRebirthState", player.StateMgr.CurStateId);
+        Assert.True(player.Info.Status.AttrBuff.IgnoreCol);
+        Assert.True(Time.timeScale < 1);
+        Assert.True(TestGame.RunUntil(() => player.StateMgr.CurStateId == "CarRunState", 5));
+        Assert.Equal(player.GCSetting.Life, player.CStatus.Life);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(player.Info.Status.AttrBuff.IgnoreCol);
+    }
+
+    [Fact]
+    public void TrafficIsSpawnedAheadAndOncomingAndRecycledBehind()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.SetRace("OneWay", "false");
+        GameCar player = TestGame.StartRace();
+        GameCar traffic = TestGame.RunningTraffic();
+
+        Assert.NotNull(traffic);
+        Assert.InRange(player.RequestDistance(traffic), 80f, 120f);
+        Assert.Equal(GameCar.ControllerType.NPC1, traffic.CurCtrllerType);
+        Assert.Equal(60f, traffic.Info.Setting.Attr.SpeedMax);
+        Assert.True(TestGame.RunningTraffic(true).Info.Status.LaneIndex < 2);
+
+        Assert.True(TestGame.RunUntil(() => !traffic.IsStart, 30));
+        Assert.True(player.RequestDistance(traffic) < -NPCCarManager.Instance.DestroyDistance || traffic.CarObj.transform.position.y == 999f);
+        Assert.Contains(traffic, NPCCarManager.Instance.CacheCars);
+    }
+
+    [Fact]
+    public void ASkillNamedByTheCarFiresFromItsInputAndEndsAfterItsPlayTime()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.Boot(true);
+        Assert.True(TestGame.RunUntil(() => TestGame.Player != null, 30));
+        TestGame.Player.Info.Setting.Attr.SkillID = Skill01.ID;
+        GameCar player = TestGame.WaitForRace();
+        Skill skill = player.SkillMgr.GetSkill(Skill01.ID);
+        Assert.NotNull(skill);
+
+        player.Info.RigInput.TriggerSkill = true;
+        TestGame.Run(TestGame.Frame);
+        Assert.False(skill.IsOn);
+        Assert.True(TestGame.RunUntil(() => !skill.IsCDing, 4));
+        player.Info.RigInput.TriggerSkill = true;
+        TestGame.Run(TestGame.Frame);
+        Assert.True(skill.IsOn);
+        Assert.Equal(0.167f - player.Info.Setting.Attr.Handling, player.Info.Status.AttrBuff.HandlingAddtion, 3);
+
+        Assert.True(TestGame.RunUntil(() => skill.PlayDeltaTime <= 0, 12));
+        TestGame.Run(TestGame.Frame);
+        Assert.True(skill.IsCDing);
+        Assert.Equal(0f, player.Info.Status.AttrBuff.HandlingAddtion);
+    }
+}

@@ -1,0 +1,107 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 3 and 4: track streaming and gates, the track tools.</summary>
+public class TrackTests
+{
+    [Fact]
+    public void TheTrackToolsLayCurvesAndMapMileageOntoLanes()
+    {
+        if (Sandbox.Enter(this)) return;
+        GameObject root = new GameObject("Curve");
+        BezierCurveObject curve = root.AddComponent<BezierCurveObject>();
+        curve.AddACPoint(10f);
+        curve.AddACPoint(10f);
+        curve.Bake();
+        Assert.Equal(20f, curve.Distance, 1);
+        Assert.Equal(8, curve.PointObjs.Count);
+        Assert.Equal(15f, curve.GetBezierPoint(15f).Position.z, 1);
+        Assert.Null(curve.GetBezierPoint(-1f));
+
+        curve.AddRearACPoint(10f);
+        curve.Bake();
+        Assert.NotNull(root.transform.Find("Anchor -1"));
+        Assert.Equal(30f, curve.Distance, 1);
+        curve.DeleteACPoint();
+        curve.Bake();
+        Assert.Null(root.transform.Find("Anchor 2"));
+        Assert.Equal(20f, curve.Distance, 1);
+
+        DemoTrack.Register();
+        Application.LoadLevelAdditiveAsync(DemoTrack.SceneName);
+        RacewayObject raceway = GameObject.Find(DemoTrack.SceneName + "/Block_0/Raceway").GetComponent<RacewayObject>();
+        raceway.Init();
+        Assert.Equal(DemoTrack.BlockLength, raceway.TotalMileage, 1);
+        SamplePoint point = raceway.GetPoint(3, 100f);
+        Assert.Equal(1.5f * DemoTrack.LaneWidth, point.Position.x, 1);
+        Assert.Equal(100f, point.Position.z, 0);
+        Assert.Null(raceway.GetPoint(4, 100f));
+        Assert.Null(raceway.GetPoint(0, DemoTrack.BlockLength + 1));
+
+        raceway.AddMarkPoint(120f, "L_DriftEnd");
+        raceway.AddMarkPoint(60f, "L_DriftBegin");
+        raceway.AddMarkPoint(500f, "Beyond");
+        Assert.Equal(60f, raceway.GetMarkPoint("_Drift").Mileage);
+        Assert.Equal(120f, raceway.GetMarkPoint("DriftEnd").transform.position.z, 1);
+        Assert.Null(raceway.GetMarkPoint("Beyond"));
+        raceway.RemoveMarkPoint("L_DriftBegin");
+        Assert.Equal("L_DriftEnd", raceway.GetMarkPoint("_Drift").Name);
+
+        raceway.ToggleGizmos(true);
+        Assert.True(raceway.Lanes[2].BezierCurveObj.ShowGizmos);
+        Assert.True(raceway.MarkPoints[0].ShowGizmos);
+    }
+
+    [Fact]
+    public void TheAreaKeepsThreeJoinedBlocksWithGatesAndMovesOnWithThePlayer()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.StartRace();
+        AreaManager area = AreaManager.Instance;
+
+        Assert.Equal(new[] { "Block_0", "Block_1", "Block_2" }, area.UsingBlocks.ConvertAll(b => b.name));
+        Assert.True((area.UsingBlocks[1].transform.position - area.UsingBlocks[0].EndPoint.position).magnitude < 0.01f);
+        Transform gates = area.UsingBlocks[0].transform.Find("PassPoint");
+        Assert.Equal(2, gates.childCount);
+        Assert.Equal("FX_PassPoint_Check", gates.GetChild(0).name);
+        Assert.Equal(170f, gates.GetChild(0).position.z, 0);
+
+        string settingScene = null;
+        area.SceneSettingUpdateHander = (name, setting) => settingScene = name;
+        area.UsingBlocks[1].ParentSceneSetting.RSSave.fogDensity = 0.25f;
+        area.UpdateSceneSetting(area.UsingBlocks[0], area.UsingBlocks[1]);
+        Assert.Equal(0.25f, RenderSettings.fogDensity);
+        Assert.Equal(DemoTrack.SceneName, settingScene);
+
+        BlockObject first = area.UsingBlocks[0];
+        Assert.True(TestGame.RunUntil(() => area.UsingBlocks[0].name == "Block_1", 30));
+        Assert.Equal("Block_3", area.UsingBlocks[2].name);
+        Assert.True(first.transform.position.y >= 1000);
+        Assert.Same(area.UsingBlocks[1].RacewayObj, area.UsingBlocks[0].RacewayObj.NextRacewayObject);
+    }
+
+    [Fact]
+    public void AVisibleObjectLoadsItsPieceOnce()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.Boot(false);
+        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+
+        VisibleObject piece = new GameObject("Piece").AddComponent<VisibleObject>();
+        piece.DataName = "Effect/FX_Coin";
+        GameObject created = null;
+        piece.Create(go => created = go);
+        Assert.True(TestGame.RunUntil(() => created != null, 5));
+        Assert.Equal("FX_Coin", created.name);
+        Assert.True(piece.Created);
+
+        GameObject again = null;
+        piece.Create(go => again = go);
+        Assert.Same(created, again);
+        piece.Destroy();
+        Assert.False(piece.Created);
+    }
+}
