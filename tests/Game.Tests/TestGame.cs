@@ -144,6 +144,17 @@ static class TestGame
         car.Info.Status.HorizontalPosition = lane;
     }
 
+    /// <summary>A mark point on the player's raceway, its trigger box on the MarkPoint layer as a scene has it.</summary>
+    public static void AddMark(string name, float ahead)
+    {
+        RacewayObject raceway = Player.Info.Status.CurRacewayObj;
+        raceway.AddMarkPoint(Player.Info.Status.CurRacewayMileage + ahead, name);
+        MarkPointObject mark = raceway.GetMarkPoint(name);
+        mark.gameObject.AddComponent<BoxCollider>();
+        mark.gameObject.layer = LayerMask.NameToLayer("MarkPoint");
+        mark.transform.localScale = new Vector3(20, 4, 2);
+    }
+
     /// <summary>Tap a key: pressed on the next frame, released on the one after.</summary>
     public static void Tap(KeyCode key)
     {
