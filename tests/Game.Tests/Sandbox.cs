@@ -24,14 +24,14 @@ static class Sandbox
         }
     }
 
-    /// <summary>Outside a sandbox: runs the calling test method in a new one and returns true.</summary>
-    public static bool Enter(object test, [CallerMemberName] string method = "")
+    /// <summary>Outside a sandbox: runs the calling test method (with its argument) in a new one and returns true.</summary>
+    public static bool Enter(object test, string argument = null, [CallerMemberName] string method = "")
     {
         if (AssemblyLoadContext.GetLoadContext(typeof(Sandbox).Assembly).Name == "sandbox")
         {
             return false;
         }
-        Run(test, method);
+        Run(test, method, argument == null ? new object[0] : new object[] { argument });
         return true;
     }
 

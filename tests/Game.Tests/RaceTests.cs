@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using CenterNS;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 10, 11 and 12: race rules and their dialogs, career missions, competes.</summary>
+public class RaceTests
+{
+    static readonly string Box = "GUIRoot/Canvas/UICommonPanel/MessageBoxDlg";
+
+    static string BoxTitle
+    {
+        get { return Center.View.CommonPanel.MessageBoxDlg.TxTitle.text; }
+    }
+
+    static void Click(string button)
+    {
+        EngineHost.Click(GameApp.Instance.transform.Find(Box + "/" + button).gameObject);
+    }
+
+    static List<string> Exceptions()
+    {
+        List<string> exceptions = new List<string>();
+        Application.logMessageReceived += (text, stack, type) =>
+        {
+            if (type == LogType.Exception)
+                exceptions.Add(text);
+        };
+        return exceptions;
+    }
+
+    [Fact]
+    public void ACheckGateAddsTimeAndTheTerminalWins()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        GameCar player = TestGame.StartRace();
+        int results = 0;
+        PlayManager.Instance.PlayResultHander = () => results++;
+
+        Assert.True(TestGame.RunUntil(() => player.Info.Status.CheckPoint == 1, 20));
+        Assert.True(player.CStatus.CountdownTime > 60f);
+        Assert.True(TestGame.RunUntil(() => results == 1, 20));
+        Assert.Equal("Win", BoxTitle);
+        Assert.Equal(2, player.CStatus.PassCount);
+        Click("BT_ButtonDone");
+        Assert.False(Center.View.CommonPanel.MessageBoxDlg.Obj.activeSelf);
+    }
+
+    [Theory]
+    [InlineData("BT_Button0")]
+    [InlineData("BT_Button1")]
+    public void TimeOutShowsTheFailedDialogAndGivingUpEndsInTheSettlement(string button)
+    {
+        if (Sandbox.Enter(this, button)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.SetRace("Countdown", "3");
+        TestGame.StartRace();
+        int results = 0;
+        PlayManager.Instance.PlayResultHander = () => results++;
+
+        Assert.True(TestGame.RunUntil(() => PlayManager.Instance.IsFailedDlgShow, 5));
+        TestGame.Run(0.5f);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal("TimeOut", BoxTitle);
+
+        Click(button);
+        Assert.False(PlayManager.Instance.IsFailedDlgShow);
+        Assert.Equal(1f, Time.timeScale);
+        TestGame.Run(1);
+        bool gaveUp = button == "BT_Button1";
+        Assert.Equal(gaveUp ? 1 : 0, results);
+        Assert.Equal(gaveUp, Center.View.CommonPanel.MessageBoxDlg.Obj.activeSelf);
+    }
+
+    [Fact]
+    public void InEndlessModeLifeZeroCrashes()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.SetRace("Mode", "NoCountdown_NoCheck_NoTerminal");
+        GameCar player = TestGame.StartRace();
+
+        player.CStatus.Life = 0;
+        Assert.True(TestGame.RunUntil(() => PlayManager.Instance.IsFailedDlgShow, 2));
+        Assert.Equal("Crashed", BoxTitle);
+        Assert.NotEqual("CarRebirthState", player.StateMgr.CurStateId);
+    }
+
+    [Fact]
+    public void ACareerMissionCompletesWithItsGoalAndWins()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.SetRace("CareerID", "1");
+        TestGame.SetRace("MissionType", "CollectCoins");
+        TestGame.SetRace("MissionGoal", "1");
+        GameCar player = TestGame.StartRace();
+        List<string> mission = new List<string>();
+        CareerManager.Instance.MissionProgressChangedHander = n => mission.Add("progress " + n);
+
+        Assert.True(TestGame.RunUntil(() => PickUpManager.Instance._createdPickUps.Count > 0, 10));
+        TestGame.PlaceAhead(PickUpManager.Instance._createdPickUps[0], 15, player.Info.Status.LaneIndex);
+        Assert.True(TestGame.RunUntil(() => BoxTitle == "Win", 5));
+        Assert.Equal(new[] { "progress 1" }, mission);
+    }
+
+    [Fact]
+    public void ACareerRaceGoesOnAfterAnInvincibleHitWithoutNOS()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.SetRace("CareerID", "1");
+        GameCar player = TestGame.StartRace();
+        List<string> exceptions = Exceptions();
+        GameCar traffic = TestGame.RunningTraffic();
+        traffic.Info.Setting.Attr.SpeedMax = 20;
+        player.ToggleBuffInvincible(true);
+        TestGame.PlaceAhead(traffic, 10, player.Info.Status.LaneIndex);
+
+        Assert.True(TestGame.RunUntil(() => traffic.StateMgr.CurStateId == "CarOverRollState", 5));
+        float mileage = player.Info.Status.Mileage;
+        TestGame.Run(1);
+        Assert.Empty(exceptions);
+        Assert.True(player.IsStart);
+        Assert.True(player.Info.Status.Mileage > mileage + 20);
+    }
+
+    [Theory]
+    [InlineData("AI1")]
+    [InlineData("AI2")]
+    [InlineData("AI3")]
+    [InlineData("PVP")]
+    [InlineData("PVP2")]
+    public void AGainstASlowMatchCarThePlayerWinsTheCompete(string type)
+    {
+        if (Sandbox.Enter(this, type)) return;
+        TestGame.NewDataRoot();
+        TestGame.FastTraffic();
+        TestGame.AddRows("cars.csv", "1002,Car/Sport/Car_Sport02,Car,40,20,0.5,100,3,4,5,,,,,,,,,,,,,,,,,");
+        TestGame.AddRows("competes.csv", "7," + type + ",1002,0,15,300,2,5");
+        List<string> events = new List<string>();
+        CSCompeteManager.Instance.CSCompeteAddHander = (id, t) => events.Add("start " + id + " " + t);
+        GameCar player = TestGame.StartRace();
+        CSCompeteManager.Instance.CSCompeteResultHander += (id, won) => events.Add("result " + id + " " + won);
+
+        Assert.True(TestGame.RunUntil(() => events.Count == 2, 20));
+        Assert.Equal(new[] { "start 7 " + type, "result 7 True" }, events);
+        if (type == "AI2" || type == "AI3" || type.StartsWith("PVP"))
+        {
+            Assert.Equal(1, player.CStatus.PassCount);
+        }
+    }
+}
