@@ -186,12 +186,10 @@ namespace UnityEngine
         public bool mute { get; set; }
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
-
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
-        public void UnPause() { isPlaying = true; }
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void UnPause() { }
     }
 
     public class ParticleSystem : Component

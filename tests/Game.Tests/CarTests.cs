@@ -6,6 +6,32 @@ using Xunit;
 public class CarTests
 {
     [Fact]
+    public void ACarCreatedFromAPlaceholderBodyCompletesAndCanBeDestroyed()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.Boot(false);
+        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        GameCarSetting setting = new GameCarSetting();
+        setting.DataName = "Car/NPCCar/NPC_Car_02";
+        AsyncResult done = null;
+        GameCarManager.Instance.CreateCar("Test", setting, GameCar.ControllerType.NPC1, null, Vector3.zero, Vector3.forward, ar => done = ar);
+        GameCar car = GameCarManager.Instance.GetCar("Test");
+
+        Assert.True(TestGame.RunUntil(() => done != null, 10));
+        Assert.Equal("Test", done.Param);
+        Assert.True(car.IsCreated);
+        Assert.NotNull(car.CarObj.transform.Find("BodyMesh/ChassisMesh/NPC_Car_02/Body"));
+        Assert.Contains("Test", GameCarManager.Instance.GetCarList());
+
+        GameCarManager.Instance.DestoryCar("NPC_Cache");
+        GameCarManager.Instance.DestoryCar("Test");
+        TestGame.Run(TestGame.Frame);
+        Assert.Null(GameCarManager.Instance.GetCar("Test"));
+        Assert.True(car.CarObj == null);
+    }
+
+    [Fact]
     public void ThePlayerCarDrivesChangesLaneByKeyAndFiresNOS()
     {
         if (Sandbox.Enter(this)) return;
