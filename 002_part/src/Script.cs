@@ -16,6 +16,7 @@ public class Script
     private Dictionary<string, string> _race;
     private List<PassPointInfo> _passPoints;
     private List<List<string>> _competes;
+    private List<List<string>> _cars;
     private GameCar _playerCar;
     private List<GameCar> _matchCars = new List<GameCar>();
 
@@ -86,11 +87,10 @@ public class Script
     #region 数据表
     private void LoadShopItems()
     {
-        List<List<string>> table = CSVHelper.ReadCSV("shop.csv");
+        List<List<string>> rows = ReadRows("shop.csv");
         Center.Data.Shop.ShopItems.Clear();
-        for (int i = 1; i < table.Count; i++)
+        foreach (List<string> row in rows)
         {
-            List<string> row = table[i];
             ShopData.ShopItem item = new ShopData.ShopItem();
             item.ItemType = int.Parse(row[1]);
             item.ItemCount = long.Parse(row[2]);
@@ -105,7 +105,7 @@ public class Script
             }
             Center.Data.Shop.ShopItems[group].Add(item);
         }
-        Debug.Log("[Script] Shop items loaded : " + (table.Count - 1));
+        Debug.Log("[Script] Shop items loaded : " + rows.Count);
 
         if (Center.Data.Shop.ChangedHander != null)
         {
@@ -137,7 +137,7 @@ public class Script
 
     private GameCarSetting ReadCarSetting(int carID)
     {
-        foreach (List<string> row in ReadRows("cars.csv"))
+        foreach (List<string> row in _cars)
         {
             if (int.Parse(row[0]) != carID)
             {
@@ -216,6 +216,7 @@ public class Script
             _passPoints.Add(info);
         }
         _competes = ReadRows("competes.csv");
+        _cars = ReadRows("cars.csv");
 
         NPCCarSpawnSetting spawnSetting = new NPCCarSpawnSetting();
         spawnSetting.OneWay = bool.Parse(_race["OneWay"]);

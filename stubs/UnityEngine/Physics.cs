@@ -108,7 +108,7 @@ namespace UnityEngine
         static IEnumerable<BoxCollider> Colliders(int layerMask)
         {
             BoxCollider.all.RemoveAll(box => box.destroyed);
-            foreach (BoxCollider box in BoxCollider.all.ToArray())
+            foreach (BoxCollider box in BoxCollider.all)
             {
                 if (box.Queryable(layerMask))
                 {
