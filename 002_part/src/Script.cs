@@ -170,6 +170,7 @@ public class Script
             setting.SFX.HitRear = row[24];
             setting.SFX.HitFront = row[25];
             setting.SFX.CheckPoint = row[26];
+            setting.SkillID = row[27];
             return setting;
         }
         throw new KeyNotFoundException("cars.csv has no car " + carID);

@@ -19,6 +19,10 @@ public class CarUserController : CarController
 				{
 					_car.TriggerNOS();
 				}
+				if (Input.GetKeyDown(KeyCode.S) || Input.GetKeyDown(KeyCode.DownArrow))
+				{
+					_car.Info.RigInput.TriggerSkill = true;
+				}
 				if (Input.GetKeyDown(KeyCode.A) || Input.GetKeyDown(KeyCode.LeftArrow))
 				{
 					_car.TriggerLeft(down: true);

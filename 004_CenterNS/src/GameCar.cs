@@ -81,6 +81,7 @@ public class GameCar : Car
 		carSetting.Attr.Acceleration = setting.Acceleration;
 		carSetting.Attr.Handling = setting.Handling/100;
 		carSetting.Attr.BrakeAccel = setting.BrakeAccel;
+		carSetting.Attr.SkillID = setting.SkillID;
 		base.Create(guid, carSetting, root, position, direction, new Action(delegate
         {
             GameCar gameCar = GameCarManager.Instance.GetCar(guid);

@@ -19,6 +19,7 @@ public class GameCarSetting
     public float Life = 3;
     public int NOSLevel = 1;
     public float NOSDuration = 5;       //NOS满条（秒）
+    public string SkillID = "";
 
     public GameCarSetting()
     {
@@ -47,5 +48,6 @@ public class GameCarSetting
         Life = setting.Life;
         NOSLevel = setting.NOSLevel;
         NOSDuration = setting.NOSDuration;
+        SkillID = setting.SkillID;
     }
 }

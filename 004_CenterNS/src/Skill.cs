@@ -97,6 +97,7 @@ public class Skill
 
 	protected virtual void OnPlayEnd()
 	{
+		IsOn = false;
 		StartCD();
 	}
 

@@ -8,7 +8,7 @@ using UnityEngine;
 /// <summary>
 /// The example host: does the engine's part for the game. It loads the startup layout, runs
 /// frames at 30 a second of real time and turns console keys into key presses
-/// (A/D or the arrows change lane, W or up fires NOS).
+/// (A/D or the arrows change lane, W or up fires NOS, S or down fires the car's skill).
 ///   dotnet run --project example/Play -- [--seconds N] [--track]
 /// --track makes the demo track loadable, so the start runs a race on it.
 /// Esc stops, as does the end of --seconds.
@@ -17,8 +17,9 @@ public static class Program
 {
     static readonly Dictionary<ConsoleKey, KeyCode> Keys = new Dictionary<ConsoleKey, KeyCode>
     {
-        { ConsoleKey.A, KeyCode.A }, { ConsoleKey.D, KeyCode.D }, { ConsoleKey.W, KeyCode.W },
+        { ConsoleKey.A, KeyCode.A }, { ConsoleKey.D, KeyCode.D }, { ConsoleKey.W, KeyCode.W }, { ConsoleKey.S, KeyCode.S },
         { ConsoleKey.LeftArrow, KeyCode.LeftArrow }, { ConsoleKey.RightArrow, KeyCode.RightArrow }, { ConsoleKey.UpArrow, KeyCode.UpArrow },
+        { ConsoleKey.DownArrow, KeyCode.DownArrow },
     };
 
     public static void Main(string[] args)
@@ -72,9 +73,11 @@ public static class Program
         GameCar player = GameCarManager.Instance.GetCar(GameCarManager.PlayerCarGUID);
         if (player != null && player.IsStart)
         {
-            Console.WriteLine("[Play] lane {0}  speed {1:F0} km/h  mileage {2:F0} m  life {3}  countdown {4:F0} s  NOS {5:F1}",
+            Skill skill = player.SkillMgr.GetSkill(player.Info.Setting.Attr.SkillID);
+            Console.WriteLine("[Play] lane {0}  speed {1:F0} km/h  mileage {2:F0} m  life {3}  countdown {4:F0} s  NOS {5:F1}  {6} {7:F1}/{8:F1} s",
                 player.Info.Status.LaneIndex, player.Info.Status.Speed, player.Info.Status.Mileage, player.CStatus.Life,
-                player.CStatus.CountdownTime, player.CurNOS.PlayDeltaTime);
+                player.CStatus.CountdownTime, player.CurNOS.PlayDeltaTime, player.Info.Setting.Attr.SkillID,
+                skill == null ? 0 : skill.PlayDeltaTime, skill == null ? 0 : skill.CDDeltaTime);
         }
     }
 }

@@ -31,8 +31,10 @@ namespace UnityEngine
     {
         A = 97,
         D = 100,
+        S = 115,
         W = 119,
         UpArrow = 273,
+        DownArrow = 274,
         RightArrow = 275,
         LeftArrow = 276,
     }

@@ -108,30 +108,29 @@ public class CarTests
     }
 
     [Fact]
-    public void ASkillNamedByTheCarFiresFromItsInputAndEndsAfterItsPlayTime()
+    public void TheSkillFromCarsCsvFiresFromItsKeyPlaysEndsCoolsDownAndFiresAgain()
     {
         if (Sandbox.Enter(this)) return;
         TestGame.NewDataRoot();
         TestGame.FastTraffic();
-        TestGame.Boot(true);
-        Assert.True(TestGame.RunUntil(() => TestGame.Player != null, 30));
-        TestGame.Player.Info.Setting.Attr.SkillID = Skill01.ID;
-        GameCar player = TestGame.WaitForRace();
+        GameCar player = TestGame.StartRace();
+        Assert.Equal(Skill01.ID, player.Info.Setting.Attr.SkillID);
         Skill skill = player.SkillMgr.GetSkill(Skill01.ID);
-        Assert.NotNull(skill);
-
-        player.Info.RigInput.TriggerSkill = true;
-        TestGame.Run(TestGame.Frame);
-        Assert.False(skill.IsOn);
         Assert.True(TestGame.RunUntil(() => !skill.IsCDing, 4));
-        player.Info.RigInput.TriggerSkill = true;
-        TestGame.Run(TestGame.Frame);
-        Assert.True(skill.IsOn);
-        Assert.Equal(0.167f - player.Info.Setting.Attr.Handling, player.Info.Status.AttrBuff.HandlingAddtion, 3);
 
-        Assert.True(TestGame.RunUntil(() => skill.PlayDeltaTime <= 0, 12));
-        TestGame.Run(TestGame.Frame);
-        Assert.True(skill.IsCDing);
-        Assert.Equal(0f, player.Info.Status.AttrBuff.HandlingAddtion);
+        for (int fired = 0; fired < 2; fired++)
+        {
+            TestGame.Tap(KeyCode.S);
+            Assert.True(skill.IsOn);
+            Assert.Equal(0.167f - player.Info.Setting.Attr.Handling, player.Info.Status.AttrBuff.HandlingAddtion, 3);
+            TestGame.Run(9.5f);
+            Assert.True(skill.IsOn);
+            Assert.True(TestGame.RunUntil(() => !skill.IsOn, 1));
+            Assert.True(skill.IsCDing);
+            Assert.Equal(0f, player.Info.Status.AttrBuff.HandlingAddtion);
+            TestGame.Tap(KeyCode.S);
+            Assert.False(skill.IsOn);
+            Assert.True(TestGame.RunUntil(() => !skill.IsCDing, 4));
+        }
     }
 }
