@@ -274,7 +274,7 @@ public class BezierCurveObject : MonoBehaviour
 
             var eleObj1 = new GameObject("Anchor 0");
             eleObj1.transform.parent = _transform;
-            eleObj1.transform.position = eleObj0.transform.position;
+            eleObj1.transform.position = _transform.position;
 
             var point2 = eleObj1.AddComponent<PointObject>();
             point2.GizmosColor = CurveColor;

@@ -427,7 +427,7 @@ public class RacewayObject : MonoBehaviour
     /// </summary>
     public void RemoveMarkPoint(string name)
     {
-        for (int i = 0; i < _markPointsRoot.childCount; i++)
+        for (int i = _markPointsRoot.childCount - 1; i >= 0; i--)
         {
             var trans = _markPointsRoot.GetChild(i);
             if (trans.name == name)

@@ -517,7 +517,11 @@ public class NPCCarManager
     {
         TaskMgr.Update();
 
-        if (_start)
+        if (_start && _inSwitchWay)
+        {
+            Update_SwitchOneTwoWay();
+        }
+        else if (_start)
         {
             Update_SpawnNewNPC();
         }

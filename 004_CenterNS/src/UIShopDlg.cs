@@ -90,7 +90,7 @@ public class UIShopDlg {
                 if (icurrencyGo != null)
                 {
                     icurrencyGo.gameObject.SetActive(true);
-                    if(items[i].CurrencyType==0)
+                    if(items[i].CurrencyType==2)
                     {
                         icurrencyGo.GetComponent<Text>().text = items[i].PriceCurrencyType;
                     }
@@ -99,7 +99,7 @@ public class UIShopDlg {
                 if (ccountGo != null)
                 {
                     ccountGo.GetComponent<Text>().text = items[i].CurrencyCount.ToString();
-                    if (items[i].CurrencyType == 0)
+                    if (items[i].CurrencyType == 2)
                     {
                         ccountGo.GetComponent<Text>().text = items[i].PriceCurrencyCount;
                     }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -105,6 +106,25 @@ public class CarTests
         Assert.True(TestGame.RunUntil(() => !traffic.IsStart, 30));
         Assert.True(player.RequestDistance(traffic) < -NPCCarManager.Instance.DestroyDistance || traffic.CarObj.transform.position.y == 999f);
         Assert.Contains(traffic, NPCCarManager.Instance.CacheCars);
+    }
+
+    [Fact]
+    public void ASwitchToTwoWayMidRaceClearsTheLeftLanesThenSpawnsOncomingCars()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        GameCar player = TestGame.StartRace();
+        Func<bool> aheadOnTheLeft = () => GameCarManager.Instance.GetCarList().Select(GameCarManager.Instance.GetCar)
+            .Any(c => c.IsStart && c != player && !c.Info.Status.Reverse && c.Info.Status.LaneIndex < 2 && player.RequestDistance(c) > 60);
+        Assert.True(TestGame.RunUntil(aheadOnTheLeft, 20));
+
+        NPCCarSpawnSetting setting = new NPCCarSpawnSetting();
+        setting.Clone(NPCCarManager.Instance.SpawnSetting);
+        setting.OneWay = false;
+        NPCCarManager.Instance.UpdateSetting(setting);
+        TestGame.Run(TestGame.Frame);
+        Assert.False(aheadOnTheLeft());
+        Assert.NotNull(TestGame.RunningTraffic(true));
     }
 
     [Fact]

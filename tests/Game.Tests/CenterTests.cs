@@ -76,6 +76,9 @@ public class CenterTests
         Assert.True(shop.Obj.activeSelf);
         Assert.True(shop.Obj.transform.Find("ShopPanel_0").gameObject.activeSelf);
         Assert.Equal("10", shop.Obj.transform.Find("ShopPanel_0/ShopItem_0/ItemCount").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("1000", shop.Obj.transform.Find("ShopPanel_0/ShopItem_0/CurrencyCount").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("---", shop.Obj.transform.Find("ShopPanel_1/ShopItem_1/CurrencyCount").GetComponent<UnityEngine.UI.Text>().text);
+        Assert.Equal("--", shop.Obj.transform.Find("ShopPanel_1/ShopItem_1/CurrencyType/IM_2").GetComponent<UnityEngine.UI.Text>().text);
 
         EngineHost.Click(shop.Obj.transform.Find("ShopPanel_0/ShopItem_0/BT_Buy-0-0").gameObject);
         Assert.Equal(5000, Center.Data.User.Currency[0]);

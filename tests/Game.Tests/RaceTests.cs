@@ -142,7 +142,7 @@ public class RaceTests
         if (Sandbox.Enter(this, type)) return;
         TestGame.NewDataRoot();
         TestGame.FastTraffic();
-        TestGame.AddRows("cars.csv", "1002,Car/Sport/Car_Sport02,Car,40,20,0.5,100,3,4,5,,,,,,,,,,,,,,,,,");
+        TestGame.AddRows("cars.csv", "1002,Car/Sport/Car_Sport02,Car,40,20,0.5,100,3,4,5,,,,,,,,,,,,,,,,,,");
         TestGame.AddRows("competes.csv", "7," + type + ",1002,0,15,300,2,5");
         List<string> events = new List<string>();
         CSCompeteManager.Instance.CSCompeteAddHander = (id, t) => events.Add("start " + id + " " + t);

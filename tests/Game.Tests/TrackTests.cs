@@ -26,6 +26,10 @@ public class TrackTests
         curve.Bake();
         Assert.Null(root.transform.Find("Anchor 2"));
         Assert.Equal(20f, curve.Distance, 1);
+        BezierCurveObject rear = new GameObject("Rear").AddComponent<BezierCurveObject>();
+        rear.AddRearACPoint(10f);
+        rear.Bake();
+        Assert.Equal(10f, rear.Distance, 1);
 
         DemoTrack.Register();
         Application.LoadLevelAdditiveAsync(DemoTrack.SceneName);
@@ -46,6 +50,10 @@ public class TrackTests
         Assert.Null(raceway.GetMarkPoint("Beyond"));
         raceway.RemoveMarkPoint("L_DriftBegin");
         Assert.Equal("L_DriftEnd", raceway.GetMarkPoint("_Drift").Name);
+        raceway.AddMarkPoint(80f, "Twin");
+        raceway.AddMarkPoint(90f, "Twin");
+        raceway.RemoveMarkPoint("Twin");
+        Assert.Null(raceway.GetMarkPoint("Twin"));
 
         raceway.ToggleGizmos(true);
         Assert.True(raceway.Lanes[2].BezierCurveObj.ShowGizmos);
