@@ -249,12 +249,17 @@ public class Script
 
     private GameCar CreateCar(string guid, int carID, GameCar.ControllerType type, int laneIndex, float mileage, Action<AsyncResult> onCompleted)
     {
-        RacewayObject raceway = AreaManager.Instance.GetBlock(0).RacewayObj;
-        SamplePoint point = raceway.GetPoint(laneIndex, mileage);
+        SamplePoint point = AreaManager.Instance.GetBlock(0).RacewayObj.GetPoint(laneIndex, mileage);
         GameCarManager.Instance.CreateCar(guid, ReadCarSetting(carID), type, GameApp.Instance.transform, point.Position, point.Direction, onCompleted);
+        return PlaceCar(GameCarManager.Instance.GetCar(guid), laneIndex, mileage);
+    }
 
-        GameCar car = GameCarManager.Instance.GetCar(guid);
-        car.Info.Status.CurRacewayObj = raceway;
+    /// <summary>
+    /// A car at its start place on the first block's raceway.
+    /// </summary>
+    private static GameCar PlaceCar(GameCar car, int laneIndex, float mileage)
+    {
+        car.Info.Status.CurRacewayObj = AreaManager.Instance.GetBlock(0).RacewayObj;
         car.Info.Status.CurRacewayMileage = mileage;
         car.Info.Status.LaneIndex = laneIndex;
         return car;
@@ -301,8 +306,7 @@ public class Script
 
     private void InitRules()
     {
-        PlayManager.PlayMode mode = (PlayManager.PlayMode)Enum.Parse(typeof(PlayManager.PlayMode), _race["Mode"]);
-        PlayManager.Instance.Init(mode, RaceFloat("Countdown"), _passPoints, _playerCar, _matchCars.Count > 0 ? _matchCars[0] : null);
+        InitPlay();
         PlayManager.Instance.ShowFailedDlgHander = OnShowFailedDlg;
         PlayManager.Instance.ShowSettlementDlgHander = OnShowSettlementDlg;
 
@@ -319,6 +323,16 @@ public class Script
             CareerManager.Instance.Init(careerID, mission, _playerCar);
             CareerManager.Instance.MissionResultHander = OnMissionResult;
         }
+        StartRace(careerID > 0);
+    }
+
+    /// <summary>
+    /// The rules and the competes, at the start and on a retry.
+    /// </summary>
+    private void InitPlay()
+    {
+        PlayManager.PlayMode mode = (PlayManager.PlayMode)Enum.Parse(typeof(PlayManager.PlayMode), _race["Mode"]);
+        PlayManager.Instance.Init(mode, RaceFloat("Countdown"), _passPoints, _playerCar, _matchCars.Count > 0 ? _matchCars[0] : null);
 
         CSCompeteManager.Instance.Init();
         CSCompeteManager.Instance.CSCompeteResultHander = OnCompeteResult;
@@ -349,8 +363,30 @@ public class Script
                     break;
             }
         }
+    }
 
-        StartRace(careerID > 0);
+    /// <summary>
+    /// Retry: the race again from its start, on the first block.
+    /// </summary>
+    private void ReStartRace()
+    {
+        AreaManager.Instance.ReStart();
+        _playerCar.Reset();
+        PlaceCar(_playerCar, int.Parse(_race["StartLane"]), RaceFloat("StartMileage"));
+        for (int i = 0; i < _matchCars.Count; i++)
+        {
+            _matchCars[i].Reset();
+            PlaceCar(_matchCars[i], int.Parse(_competes[i][6]), ToFloat(_competes[i][7]));
+        }
+        NPCCarManager.Instance.ReStart();
+        PickUpManager.Instance.ReStart();
+        InitPlay();
+        if (CareerManager.Instance.IsInit)
+        {
+            CareerManager.Instance.ReStart();
+            PlayManager.Instance.CanAddTaskWin = false;
+        }
+        StartRace(false);
     }
 
     private void StartRace(bool career)
@@ -382,7 +418,8 @@ public class Script
 
     #region 对话框
     /// <summary>
-    /// Retry (button 0) or give up (button 1); PlayManager decides what follows.
+    /// Retry (button 0) runs the race again from its start; give up (button 1) goes on to the
+    /// settlement through PlayManager.
     /// </summary>
     private void OnShowFailedDlg(PlayManager.PlayTaskType type)
     {
@@ -391,6 +428,10 @@ public class Script
             PlayManager.Instance.IsFailedDlgShow = false;
             Time.timeScale = 1;
             PlayManager.Instance.OnFailedDlgReturn((int)ar.Param, ar.ResultCode);
+            if (ar.ResultCode == 0)
+            {
+                ReStartRace();
+            }
         }, (int)type);
     }
 

@@ -8,7 +8,8 @@ using UnityEngine;
 /// <summary>
 /// The example host: does the engine's part for the game. It loads the startup layout, runs
 /// frames at 30 a second of real time and turns console keys into key presses
-/// (A/D or the arrows change lane, W or up fires NOS, S or down fires the car's skill).
+/// (A/D or the arrows change lane, W or up fires NOS, S or down fires the car's skill) and
+/// clicks the failed dialog (1 Retry, 2 Give up).
 ///   dotnet run --project example/Play -- [--seconds N] [--track]
 /// --track makes the demo track loadable, so the start runs a race on it.
 /// Esc stops, as does the end of --seconds.
@@ -49,6 +50,8 @@ public static class Program
                 ConsoleKey key = Console.ReadKey(true).Key;
                 if (key == ConsoleKey.Escape)
                     return;
+                if (key == ConsoleKey.D1 || key == ConsoleKey.D2)
+                    ClickDialog(key == ConsoleKey.D1 ? "BT_Button0" : "BT_Button1");
                 KeyCode code;
                 if (Keys.TryGetValue(key, out code))
                 {
@@ -66,6 +69,14 @@ public static class Program
             if (wait > 0)
                 Thread.Sleep(TimeSpan.FromSeconds(wait));
         }
+    }
+
+    /// <summary>A click on a button of the shown message box (the failed dialog: 1 Retry, 2 Give up).</summary>
+    static void ClickDialog(string button)
+    {
+        Transform dialog = GameApp.Instance.transform.Find("GUIRoot/Canvas/UICommonPanel/MessageBoxDlg");
+        if (dialog != null && dialog.gameObject.activeSelf)
+            EngineHost.Click(dialog.Find(button).gameObject);
     }
 
     static void ShowPlayer()

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CenterNS;
 using UnityEngine;
 using Xunit;
@@ -48,31 +49,49 @@ public class RaceTests
         Assert.False(Center.View.CommonPanel.MessageBoxDlg.Obj.activeSelf);
     }
 
-    [Theory]
-    [InlineData("BT_Button0")]
-    [InlineData("BT_Button1")]
-    public void TimeOutShowsTheFailedDialogAndGivingUpEndsInTheSettlement(string button)
+    [Fact]
+    public void TimeOutShowsTheFailedDialogRetryRunsTheRaceAgainAndGivingUpEndsInTheSettlement()
     {
-        if (Sandbox.Enter(this, button)) return;
+        if (Sandbox.Enter(this)) return;
         TestGame.NewDataRoot();
         TestGame.FastTraffic();
-        TestGame.SetRace("Countdown", "3");
-        TestGame.StartRace();
+        TestGame.SetRace("Countdown", "6");
+        GameCar player = TestGame.StartRace();
+        List<string> exceptions = Exceptions();
         int results = 0;
         PlayManager.Instance.PlayResultHander = () => results++;
 
-        Assert.True(TestGame.RunUntil(() => PlayManager.Instance.IsFailedDlgShow, 5));
+        Assert.True(TestGame.RunUntil(() => PlayManager.Instance.IsFailedDlgShow, 30));
         TestGame.Run(0.5f);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("TimeOut", BoxTitle);
+        Assert.NotSame(AreaManager.Instance.GetBlock(0).RacewayObj, player.Info.Status.CurRacewayObj);
+        player.CStatus.Life = 1;
 
-        Click(button);
+        Click("BT_Button0");
         Assert.False(PlayManager.Instance.IsFailedDlgShow);
         Assert.Equal(1f, Time.timeScale);
+        Assert.Same(AreaManager.Instance.GetBlock(0).RacewayObj, player.Info.Status.CurRacewayObj);
+        Assert.Equal(20f, player.Info.Status.CurRacewayMileage);
+        Assert.Equal(player.GCSetting.Life, player.CStatus.Life);
+        Assert.Equal(6f, player.CStatus.CountdownTime, 1);
+        Assert.Equal("CarRunState", player.StateMgr.CurStateId);
+        Assert.DoesNotContain(GameCarManager.Instance.GetCarList().Select(GameCarManager.Instance.GetCar), c => c.IsStart && c.CarObj.transform.parent.name == "NPC_Runtime");
+        Assert.Empty(PickUpManager.Instance._createdPickUps);
+
+        GameCar traffic = TestGame.RunningTraffic();
+        Assert.InRange(player.RequestDistance(traffic), 0f, 120f);
+        Assert.True(TestGame.RunUntil(() => PickUpManager.Instance._createdPickUps.Count > 0, 5));
+        Assert.All(PickUpManager.Instance._createdPickUps, coin => Assert.InRange(player.RequestDistance(coin), 0f, 200f));
+        Assert.True(TestGame.RunUntil(() => PlayManager.Instance.IsFailedDlgShow, 30));
+        Assert.Equal("TimeOut", BoxTitle);
+        Assert.Equal(0, results);
+
+        Click("BT_Button1");
         TestGame.Run(1);
-        bool gaveUp = button == "BT_Button1";
-        Assert.Equal(gaveUp ? 1 : 0, results);
-        Assert.Equal(gaveUp, Center.View.CommonPanel.MessageBoxDlg.Obj.activeSelf);
+        Assert.Equal(1, results);
+        Assert.True(Center.View.CommonPanel.MessageBoxDlg.Obj.activeSelf);
+        Assert.Empty(exceptions);
     }
 
     [Fact]
