@@ -86,6 +86,15 @@ public class AreaManager
         _curPassIndex = 0;
         IsInit = false;
         _taskMgr.Stop();
+        // the loaded scenes are forgotten below, so they go too, and Init loads them again
+        foreach (AreaData area in _areas.Values)
+        {
+            foreach (SceneData scene in area.Scenes.Values)
+            {
+                GameObject.Destroy(scene.SceneObj.gameObject);
+            }
+        }
+        _loadedScenes.Clear();
         _areas.Clear();
         TotalMileage = 0f;
         _currentMileage = 0f;
@@ -242,6 +251,7 @@ public class AreaManager
                     UnloadScene(scenesToUnload[i]);
                     _loadedScenes.Remove(scenesToUnload[i]);
                 }
+                preLoadIndex %= _sceneBlockCfg.Count;       // the block list loops, as AddBlock does
                 if (preLoadIndex < _sceneBlockCfg.Count)
                 {
                     string sceneName = _sceneBlockCfg[preLoadIndex];
@@ -407,6 +417,10 @@ public class AreaManager
     }
     private void OnSceneCreated(string sceneName, Transform sceneObj)
     {
+        if (sceneObj == null)       // 场景根节点未找到
+        {
+            return;
+        }
         string areaName = sceneName.Substring(0, sceneName.IndexOf('_'));
         if (GameApp.Instance.CurPlatform != GameApp.Platform.Windows)
         {

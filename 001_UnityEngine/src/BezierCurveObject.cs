@@ -182,7 +182,8 @@ public class BezierCurveObject : MonoBehaviour
                 var eleObj0 = new GameObject("Anchor " + index);
                 eleObj0.transform.parent = _transform;
 
-                Vector3 dir = (lastEle.position - _transform.Find("Anchor " + (index - 2)).position).normalized;
+                Transform prevEle = _transform.Find("Anchor " + (index - 2));
+                Vector3 dir = prevEle != null ? (lastEle.position - prevEle.position).normalized : Vector3.forward;
 
                 eleObj0.transform.position = lastEle.position + dir * dist;
                 eleObj0.transform.localRotation = Quaternion.identity;
@@ -241,6 +242,10 @@ public class BezierCurveObject : MonoBehaviour
             DestroyImmediate(PointObjs[PointObjs.Count - 1].gameObject);
             PointObjs.RemoveAt(PointObjs.Count - 1);
 
+            DestroyImmediate(PointObjs[PointObjs.Count - 1].gameObject);
+            PointObjs.RemoveAt(PointObjs.Count - 1);
+
+            // the previous anchor's control towards the deleted one
             DestroyImmediate(PointObjs[PointObjs.Count - 1].gameObject);
             PointObjs.RemoveAt(PointObjs.Count - 1);
         }
@@ -305,7 +310,8 @@ public class BezierCurveObject : MonoBehaviour
                 var eleObj0 = new GameObject("Anchor " + index);
                 eleObj0.transform.parent = _transform;
 
-                Vector3 dir = (lastEle.position - _transform.Find("Anchor " + (index + 2)).position).normalized;
+                Transform prevEle = _transform.Find("Anchor " + (index + 2));
+                Vector3 dir = prevEle != null ? (lastEle.position - prevEle.position).normalized : -Vector3.forward;
 
                 eleObj0.transform.position = lastEle.position + dir * dist;
                 eleObj0.transform.localRotation = Quaternion.identity;
@@ -361,11 +367,15 @@ public class BezierCurveObject : MonoBehaviour
         }
         else
         {
-            DestroyImmediate(PointObjs[0].gameObject);
-            PointObjs.RemoveAt(0);
+            DestroyImmediate(PointObjs[1].gameObject);
+            PointObjs.RemoveAt(1);
 
             DestroyImmediate(PointObjs[0].gameObject);
             PointObjs.RemoveAt(0);
+
+            // the next anchor's control towards the deleted one
+            DestroyImmediate(PointObjs[1].gameObject);
+            PointObjs.RemoveAt(1);
         }
     }
     /// <summary>

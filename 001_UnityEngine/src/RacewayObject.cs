@@ -115,8 +115,9 @@ public class RacewayObject : MonoBehaviour
         //采样
         float count = MileageRuler.BezierCurveObj.Distance / SamplePointInterval;
         // The cast drops the fraction. A ruler 123 long at interval 5 gives 24.6, so there are 24
-        // points at 0, 5 … 115 plus an end point at 123, 25 entries in all.
-        int middleCount = (int)(count - count % 0.1f);
+        // points at 0, 5 … 115 plus an end point at 123, 25 entries in all. A ruler shorter than
+        // one interval still gets its point at 0.
+        int middleCount = (int)Mathf.Max(1f, count - count % 0.1f);
         MileageRuler.LaneSamplePoints = new SamplePointObject[middleCount + 1];
         Transform middleRoot = Utility.Instance.CreateGameObject(MileageRuler.transform, "LaneSamplePoints").transform;
 
@@ -146,8 +147,7 @@ public class RacewayObject : MonoBehaviour
         SamplePoint lastSp = MileageRuler.BezierCurveObj.GetBezierPoint(middleLaneLength);
         Transform lastMiddlePointTrans = Utility.Instance.CreateGameObject(middleRoot, "LanePoint " + lastMiddlePoint).transform;
         lastMiddlePointTrans.position = lastSp.Position;
-        // The end point copies the previous point's rotation, so the ruler needs at least one full
-        // interval. Otherwise lastMiddlePoint is 0 and index -1 is read.
+        // The end point copies the previous point's rotation.
         lastMiddlePointTrans.rotation = MileageRuler.LaneSamplePoints[lastMiddlePoint - 1].PointObj.rotation;
 
         MileageRuler.LaneSamplePoints[lastMiddlePoint] = lastMiddlePointTrans.gameObject.AddComponent<SamplePointObject>();
@@ -206,11 +206,12 @@ public class RacewayObject : MonoBehaviour
 
             //尾部采样点
             int lastLanePoint = Lanes[k].LaneSamplePoints.Length - 1;
-            // The lane's end point is its curve end, paired with the ruler's end point.
+            // The lane's end point is its curve end, paired with the ruler's end point, and faces
+            // along the curve's end (the slot before it may be null).
             SamplePoint lastLaneSp = Lanes[k].BezierCurveObj.GetBezierPoint(Lanes[k].BezierCurveObj.Distance);
             Transform lastLanePointTrans = Utility.Instance.CreateGameObject(lanesGo.transform, "LanePoint " + lastLanePoint).transform;
             lastLanePointTrans.position = lastLaneSp.Position;
-            lastLanePointTrans.rotation = Lanes[k].LaneSamplePoints[lastLanePoint - 1].PointObj.rotation;
+            lastLanePointTrans.rotation = Quaternion.LookRotation(lastLaneSp.Direction);
 
             Lanes[k].LaneSamplePoints[lastLanePoint] = lastLanePointTrans.gameObject.AddComponent<SamplePointObject>();
             Lanes[k].LaneSamplePoints[lastLanePoint].PointObj = lastLanePointTrans;
@@ -519,7 +520,7 @@ public class RacewayObject : MonoBehaviour
         }
 
         // Lines join each ruler point to the same-index point of every lane, relying on Bake
-        // giving all these arrays the same length.
+        // giving all these arrays the same length. A lane slot Bake left null gets no line.
         if (MileageRuler == null || MileageRuler.LaneSamplePoints == null || Lanes.Count == 0)
         {
             return;
@@ -530,7 +531,10 @@ public class RacewayObject : MonoBehaviour
         {
             for (int j = 0; j < Lanes.Count; j++)
             {
-                Gizmos.DrawLine(MileageRuler.LaneSamplePoints[i].PointObj.position, Lanes[j].LaneSamplePoints[i].PointObj.position);
+                if (Lanes[j].LaneSamplePoints[i] != null)
+                {
+                    Gizmos.DrawLine(MileageRuler.LaneSamplePoints[i].PointObj.position, Lanes[j].LaneSamplePoints[i].PointObj.position);
+                }
             }
         }
     }

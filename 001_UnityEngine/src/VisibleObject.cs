@@ -16,6 +16,7 @@ public class VisibleObject : MonoBehaviour
 
     private Transform _transform;
     private bool _created;
+    private bool _loading;
     private System.Action<GameObject> _onCompleted;
 
     public bool Created
@@ -63,11 +64,19 @@ public class VisibleObject : MonoBehaviour
             return;
         }
 
+        // One load at a time: a Create while it runs only replaces the callback.
+        if (_loading)
+        {
+            return;
+        }
+        _loading = true;
+
         // This object travels as the async state, so the result reaches the piece that asked.
         // Results without an object are dropped.
         Root.Instance.AssetMgr.LoadBundleAsync(DataName, (LoadObjectResult lor) =>
         {
             VisibleObject vo = (VisibleObject)lor.AsyncState;
+            vo._loading = false;
             if (vo != null && lor.Obj != null)
             {
                 vo.OnCreate(lor.Obj);

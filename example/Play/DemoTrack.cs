@@ -12,14 +12,15 @@ public static class DemoTrack
     public const float BlockLength = 200f;
     public const float LaneWidth = 3.5f;
 
-    public static void Register()
+    /// <summary>Makes the track loadable; another scene name builds the same track under that name.</summary>
+    public static void Register(string sceneName = SceneName)
     {
-        EngineHost.RegisterScene(SceneName, Build);
+        EngineHost.RegisterScene(sceneName, () => Build(sceneName));
     }
 
-    static void Build()
+    static void Build(string sceneName)
     {
-        GameObject scene = new GameObject(SceneName);
+        GameObject scene = new GameObject(sceneName);
         scene.AddComponent<SceneSetting>();
         for (int i = 0; i < BlockCount; i++)
         {

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -26,10 +28,30 @@ public class TrackTests
         curve.Bake();
         Assert.Null(root.transform.Find("Anchor 2"));
         Assert.Equal(20f, curve.Distance, 1);
+        curve.AddACPoint(10f);
+        Assert.Equal(2, root.transform.Find("Anchor 1").childCount);
         BezierCurveObject rear = new GameObject("Rear").AddComponent<BezierCurveObject>();
         rear.AddRearACPoint(10f);
         rear.Bake();
         Assert.Equal(10f, rear.Distance, 1);
+        rear.DeleteRearACPoint();
+        rear.AddRearACPoint(12f);
+        rear.Bake();
+        Assert.Equal(12f, rear.Distance, 1);
+        Assert.Equal(1, rear.transform.Find("Anchor 0").childCount);
+        BezierCurveObject single = new GameObject("Single").AddComponent<BezierCurveObject>();
+        single.AddACPoint(10f);
+        single.Bake();
+        single.DeleteACPoint();
+        single.AddACPoint(12f);
+        single.Bake();
+        Assert.Equal(12f, single.Distance, 1);
+
+        RacewayObject shortLane = Raceway(100f, 60f);
+        Assert.True(shortLane.HasBaked);
+        Assert.Null(shortLane.Lanes[0].LaneSamplePoints[shortLane.Lanes[0].LaneSamplePoints.Length - 2]);
+        Assert.Equal(30f, shortLane.GetPoint(0, 30f).Position.z, 0);
+        Assert.Equal(1.5f, Raceway(3f, 3f).GetPoint(0, 1.5f).Position.z, 1);
 
         DemoTrack.Register();
         Application.LoadLevelAdditiveAsync(DemoTrack.SceneName);
@@ -60,6 +82,21 @@ public class TrackTests
         Assert.True(raceway.MarkPoints[0].ShowGizmos);
     }
 
+    /// <summary>A raceway baked from a ruler and one lane, each a straight curve from the origin.</summary>
+    static RacewayObject Raceway(float rulerLength, float laneLength)
+    {
+        GameObject raceway = new GameObject("Raceway");
+        foreach (string name in new[] { "MileageRuler", "Lane 0" })
+        {
+            GameObject lane = Utility.Instance.CreateGameObject(raceway.transform, name);
+            lane.AddComponent<LaneObject>();
+            Utility.Instance.CreateGameObject(lane.transform, "Curve").AddComponent<BezierCurveObject>().AddACPoint(name == "Lane 0" ? laneLength : rulerLength);
+        }
+        RacewayObject obj = raceway.AddComponent<RacewayObject>();
+        obj.Bake();
+        return obj;
+    }
+
     [Fact]
     public void TheAreaKeepsThreeJoinedBlocksWithGatesAndMovesOnWithThePlayer()
     {
@@ -88,6 +125,56 @@ public class TrackTests
         Assert.Equal("Block_3", area.UsingBlocks[2].name);
         Assert.True(first.transform.position.y >= 1000);
         Assert.Same(area.UsingBlocks[1].RacewayObj, area.UsingBlocks[0].RacewayObj.NextRacewayObject);
+    }
+
+    static bool InitArea(List<string> blocks)
+    {
+        bool ready = false;
+        AreaManager.Instance.Init(blocks, new List<PassPointInfo>(), () => ready = true);
+        return TestGame.RunUntil(() => ready, 10);
+    }
+
+    static void AddScene(string name)
+    {
+        File.WriteAllText(Path.Combine(TestGame.Root, "Build", "windows", "asset", "level", "area", name.ToLower() + ".ab"), name);
+    }
+
+    [Fact]
+    public void ALoopingTrackLoadsItsScenesAgainANewInitReplacesThemAndASceneWithoutItsRootIsSkipped()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.Boot(false);
+        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        List<string> blocks = new List<string>();
+        for (int i = 1; i <= 4; i++)
+        {
+            DemoTrack.Register("Area1_Scene" + i);
+            AddScene("Area1_Scene" + i);
+            blocks.Add("Area1_Scene" + i + "/Block_0");
+            blocks.Add("Area1_Scene" + i + "/Block_1");
+        }
+        AreaManager area = AreaManager.Instance;
+        Assert.True(InitArea(new List<string>(blocks)));
+
+        for (int left = 0; left < 7; left++)
+        {
+            area.OnOutOfRaceway(AreaManager.PlayerCarGUID, area.UsingBlocks[left == 0 ? 0 : 1].RacewayObj);
+            TestGame.Run(0.5f);
+        }
+        Assert.True(GameObject.Find("Area1_Scene3") == null);
+        Assert.Equal(new[] { "Area1_Scene4/Block_0", "Area1_Scene4/Block_1", "Area1_Scene1/Block_0" },
+            area.UsingBlocks.ConvertAll(b => b.transform.parent.name + "/" + b.name));
+
+        GameObject oldScene = GameObject.Find("Area1_Scene1");
+        Assert.True(InitArea(new List<string>(blocks)));
+        Assert.True(oldScene == null);
+        Assert.Same(GameObject.Find("Area1_Scene1").transform, area.UsingBlocks[0].transform.parent);
+
+        EngineHost.RegisterScene("Area1_Scene5", () => new GameObject("Elsewhere"));
+        AddScene("Area1_Scene5");
+        Assert.True(InitArea(new List<string> { "Area1_Scene1/Block_0", "Area1_Scene1/Block_1", "Area1_Scene1/Block_2", "Area1_Scene5/Block_0" }));
+        Assert.Equal(3, area.UsingBlocks.Count);
     }
 
     [Fact]
