@@ -61,26 +61,26 @@ public class CSVHelper
 
             f.Directory.Create();
 
-        FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write);
-        System.IO.StreamWriter writeText = new System.IO.StreamWriter(stream, System.Text.Encoding.UTF8);
-        for (int i = 0; i < table.Count; i++)
+        using (FileStream stream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
+        using (System.IO.StreamWriter writeText = new System.IO.StreamWriter(stream, System.Text.Encoding.UTF8))
         {
-            List<string> row = table[i];
-
-            string rowContent = "";
-            for (int j = 0; j < row.Count; j++)
+            for (int i = 0; i < table.Count; i++)
             {
-                rowContent += row[j];
-                if (j < row.Count - 1)
+                List<string> row = table[i];
+
+                string rowContent = "";
+                for (int j = 0; j < row.Count; j++)
                 {
-                    rowContent += ",";
+                    rowContent += row[j];
+                    if (j < row.Count - 1)
+                    {
+                        rowContent += ",";
+                    }
                 }
+
+                writeText.WriteLine(rowContent);
+
             }
-
-            writeText.WriteLine(rowContent);
-
         }
-        writeText.Close();
-        stream.Close();
     }
 }

@@ -138,8 +138,9 @@ public class Effect
             for (int dpIt = 0; dpIt < _dummyPoints.Count; ++dpIt)
             {
                 // Anchors that already have a copy reuse it. The others get a clone of the first
-                // copy found, placed at the anchor's origin with no rotation and unit scale.
-                Transform cachedTargetFx = _dummyPoints[dpIt].Find(assetBundleName);
+                // copy found, placed at the anchor's origin with no rotation and unit scale (a
+                // null anchor's clone stays at the root, as in OnCreate).
+                Transform cachedTargetFx = _dummyPoints[dpIt] != null ? _dummyPoints[dpIt].Find(assetBundleName) : null;
                 if (cachedTargetFx == null)//不存在时 创建实例化物体
                 {
                     FxObjects[dpIt] = GameObject.Instantiate(cachedFx.gameObject) as GameObject;

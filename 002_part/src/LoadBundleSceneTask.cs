@@ -125,16 +125,33 @@ class LoadBundleSceneTask : Task
 
     public void OnDependBundleCreated(AssetBundle ab)
     {
-        _dependBundles.Add(ab);
+        if (ab != null)
+        {
+            _dependBundles.Add(ab);
+        }
     }
 
     /// <summary>
-    /// Given the queue order, this runs only after all dependency create tasks have run.
+    /// Given the queue order, this runs only after all dependency create tasks have run. A null
+    /// bundle ends the task with ResponseCode 1 and no scene load.
     /// </summary>
     public void OnMainBundleCreated(AssetBundle ab)
     {
         _mainBundle = ab;
         Request.Progress = 0.9f;
+
+        if (_mainBundle == null)
+        {
+            Request.Progress = 1.0f;
+            Request.IsDone = true;
+            if (_callback != null)
+            {
+                _result.ResponseCode = 1;
+                _callback.Invoke(_result);
+            }
+            UnloadAllBunldes();
+            return;
+        }
 
         if (_additive)
         {
@@ -158,6 +175,7 @@ class LoadBundleSceneTask : Task
         {
             ab.Unload(false);
         }
+        _dependBundles.Clear();
     }
 	
 

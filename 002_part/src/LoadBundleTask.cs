@@ -130,7 +130,10 @@ class LoadBundleTask : Task
 
     public void OnDependBundleCreated(AssetBundle ab)
     {
-        _dependBundles.Add(ab);
+        if (ab != null)
+        {
+            _dependBundles.Add(ab);
+        }
     }
 
     /// <summary>
@@ -173,6 +176,7 @@ class LoadBundleTask : Task
         {
             ab.Unload(false);
         }
+        _dependBundles.Clear();
     }
 	
 

@@ -166,7 +166,7 @@ public class Logger : MonoBehaviour
         else if (Mathf.Abs(_radio - 1.333f) < 0.1f)
         {
             //4/3
-            if (_default_Height >= _4_3Width)
+            if (_default_Width >= _4_3Width)
             {
                 width = _4_3Width;
                 height = _4_3Height;
@@ -175,7 +175,7 @@ public class Logger : MonoBehaviour
         else
         {
             //其他比例
-            if (_default_Height >= _16_9Width)
+            if (_default_Width >= _16_9Width)
             {
                 width = _16_9Width;
                 height = (int)(_16_9Width / _radio);
@@ -200,7 +200,7 @@ public class Logger : MonoBehaviour
         _limitRes = ResolutionLimittedLevel > 0;
     }
 
-    private void Destroy()
+    private void OnDestroy()
     {
         Application.logMessageReceived -= LogCallback;
     }
@@ -361,7 +361,14 @@ public class Logger : MonoBehaviour
         {
             scrollPos = GUILayout.BeginScrollView(scrollPos);
 
-            foreach (Log log in logQueue)
+            // a copy taken under the lock, as AddLog may run on another thread
+            Log[] logs;
+            lock (_syncRoot)
+            {
+                logs = logQueue.ToArray();
+            }
+
+            foreach (Log log in logs)
             {
                 if (showError || log.Level != LogLevel.ERROR)
                 {
@@ -440,7 +447,7 @@ public class Logger : MonoBehaviour
     {
         lock (_syncRoot)
         {
-            var time = DateTime.Now.ToString("MM-dd HH:mm:fff");
+            var time = DateTime.Now.ToString("MM-dd HH:mm:ss.fff");
 
             Log log = new Log(level, time, region, info, stackTrace);
 

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Runs queued tasks strictly one at a time, first in first out.
+/// Runs queued tasks strictly one at a time, first in first out. Request.IsDone is set when the
+/// last queued task is done.
 /// </summary>
 public class TaskManager
 {
@@ -78,6 +79,7 @@ public class TaskManager
                 _curTask = null;
                 _completedCount++;
                 Request.Progress = _completedCount / _totalCount;
+                Request.IsDone = _tasks.Count == 0;
             }
             else
             {

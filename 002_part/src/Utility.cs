@@ -320,13 +320,15 @@ public class Utility
             Directory.CreateDirectory(dir);
         }
         long fileLen = new FileInfo(from).Length;
-        FileStream fsRead = new FileStream(from, FileMode.Open);
         byte[] bytes = new byte[fileLen];
-        fsRead.Read(bytes, 0, (int)fileLen);
-        fsRead.Close();
-        FileStream fsWrite = new FileStream(to, FileMode.Create);
-        fsWrite.Write(bytes, 0, bytes.Length);
-        fsWrite.Close();
+        using (FileStream fsRead = new FileStream(from, FileMode.Open))
+        {
+            fsRead.Read(bytes, 0, (int)fileLen);
+        }
+        using (FileStream fsWrite = new FileStream(to, FileMode.Create))
+        {
+            fsWrite.Write(bytes, 0, bytes.Length);
+        }
     }
 
     public void EncryptFile(String from, String to)
@@ -337,10 +339,11 @@ public class Utility
             Directory.CreateDirectory(dir);
         }
         long fileLen = new FileInfo(from).Length;
-        FileStream fsRead = new FileStream(from, FileMode.Open);
         byte[] bytes = new byte[fileLen];
-        fsRead.Read(bytes, 0, (int)fileLen);
-        fsRead.Close();
+        using (FileStream fsRead = new FileStream(from, FileMode.Open))
+        {
+            fsRead.Read(bytes, 0, (int)fileLen);
+        }
         if (from.EndsWith("main.lua"))
         {
             Debug.Log("<<<<<Encrypt|  buffer[0]:" + bytes[0] + "  buffer[1]:" + bytes[1] + "  buffer[2]:" + bytes[2]);
@@ -352,9 +355,10 @@ public class Utility
             Debug.Log(">>>>>Encrypt|  encryptedData[0]:" + tempBytes[0] + "  encryptedData[1]:" + tempBytes[1] + "  encryptedData[2]:" + tempBytes[2]);
         }
 
-        FileStream fsWrite = new FileStream(to, FileMode.Create);
-        fsWrite.Write(tempBytes, 0, tempBytes.Length);
-        fsWrite.Close();
+        using (FileStream fsWrite = new FileStream(to, FileMode.Create))
+        {
+            fsWrite.Write(tempBytes, 0, tempBytes.Length);
+        }
     }
 
     public void DecryptFile(String from, String to)
@@ -365,10 +369,11 @@ public class Utility
             Directory.CreateDirectory(dir);
         }
         long fileLen = new FileInfo(from).Length;
-        FileStream fsRead = new FileStream(from, FileMode.Open);
         byte[] bytes = new byte[fileLen];
-        fsRead.Read(bytes, 0, (int)fileLen);
-        fsRead.Close();
+        using (FileStream fsRead = new FileStream(from, FileMode.Open))
+        {
+            fsRead.Read(bytes, 0, (int)fileLen);
+        }
         if (from.EndsWith("main.lua"))
         {
             Debug.Log("<<<<<Decrypt|  buffer[0]:" + bytes[0] + "  buffer[1]:" + bytes[1] + "  buffer[2]:" + bytes[2]);
@@ -380,9 +385,10 @@ public class Utility
             Debug.Log(">>>>>Decrypt|  unencryptedData[0]:" + tempBytes[0] + "  unencryptedData[1]:" + tempBytes[1] + "  unencryptedData[2]:" + tempBytes[2]);
         }
 
-        FileStream fsWrite = new FileStream(to, FileMode.Create);
-        fsWrite.Write(tempBytes, 0, tempBytes.Length);
-        fsWrite.Close();
+        using (FileStream fsWrite = new FileStream(to, FileMode.Create))
+        {
+            fsWrite.Write(tempBytes, 0, tempBytes.Length);
+        }
     }
 
     #region 加密解密
@@ -431,8 +437,8 @@ public class Utility
     {
         try
         {
-            Encoding.UTF8.GetBytes(key);
-            Encoding.UTF8.GetBytes(iv);
+            byte[] keyBytes = Encoding.UTF8.GetBytes(key);
+            byte[] ivBytes = Encoding.UTF8.GetBytes(iv);
 
             DESCryptoServiceProvider tripleDes = new DESCryptoServiceProvider();
 
@@ -440,29 +446,29 @@ public class Utility
             {
                 try
                 {
-                    CryptoStream cos = new CryptoStream(ms, tripleDes.CreateEncryptor(), CryptoStreamMode.Write);
+                    CryptoStream cos = new CryptoStream(ms, tripleDes.CreateEncryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
 
                     cos.Write(unencryptedData, 0, unencryptedData.Length);
                     cos.FlushFinalBlock();
 
-                    return ms.GetBuffer();
+                    return ms.ToArray();
                 }
                 catch (Exception)
                 {
-                    return unencryptedData;
+                    return null;
                 }
             }
         }
         catch
         {
-            return unencryptedData;
+            return null;
         }
     }
 
     private byte[] DESDecrypt(byte[] encryptedData, string key, string iv)
     {
-        Encoding.UTF8.GetBytes(key);
-        Encoding.UTF8.GetBytes(iv);
+        byte[] keyBytes = Encoding.UTF8.GetBytes(key);
+        byte[] ivBytes = Encoding.UTF8.GetBytes(iv);
 
         DESCryptoServiceProvider tripleDes = new DESCryptoServiceProvider();
 
@@ -470,12 +476,12 @@ public class Utility
         {
             try
             {
-                CryptoStream cos = new CryptoStream(ms, tripleDes.CreateEncryptor(), CryptoStreamMode.Write);
+                CryptoStream cos = new CryptoStream(ms, tripleDes.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
 
                 cos.Write(encryptedData, 0, encryptedData.Length);
                 cos.FlushFinalBlock();
 
-                return ms.GetBuffer();
+                return ms.ToArray();
             }
             catch
             {

@@ -19,6 +19,7 @@ public class AssetTests
         if (Sandbox.Enter(this)) return;
         BootWithoutTrack();
         File.WriteAllBytes(Path.Combine(TestGame.Root, "Build", "windows", "asset", "effect", "fx_broken.ab"), new byte[] { 0xff, 0xfe, 0 });
+        File.WriteAllBytes(Path.Combine(TestGame.Root, "Build", "windows", "asset", "level", "area", "broken.ab"), new byte[] { 0xff, 0xfe, 0 });
         List<string> done = new List<string>();
         Dictionary<string, LoadObjectResult> results = new Dictionary<string, LoadObjectResult>();
         AssetManager assets = Root.Instance.AssetMgr;
@@ -28,13 +29,16 @@ public class AssetTests
         assets.LoadResourcesAsync("Missing", r => { done.Add("resources"); results["resources"] = r; }, null);
         LoadWWWResult www = null;
         assets.LoadWWWAsync("shop", Utility.Instance.AppDataScriptUrl.Replace("Build/script", "Data/script") + "shop.csv", r => { done.Add("www"); www = r; }, null);
+        LoadSceneResult scene = null;
+        assets.LoadSceneAsync("Level/Area/Broken", true, r => { done.Add("scene"); scene = r; }, null);
         AsyncRequest last = assets.LoadBundleAsync("Effect/FX_Coin", r => { done.Add("coin"); results["coin"] = r; }, "state");
 
         Assert.True(TestGame.RunUntil(() => done.Count > 0, 5));
         Assert.Equal(new[] { "car" }, done);
         Assert.True(TestGame.RunUntil(() => last.IsDone, 5));
 
-        Assert.Equal(new[] { "car", "broken", "resources", "www", "coin" }, done);
+        Assert.Equal(new[] { "car", "broken", "resources", "www", "scene", "coin" }, done);
+        Assert.Equal(1, scene.ResponseCode);
         GameObject car = (GameObject)results["car"].Obj;
         Assert.Equal("Car_Sport01", car.name);
         Assert.NotNull(car.transform.Find("D_Wheel_FL"));
@@ -71,6 +75,10 @@ public class AssetTests
         Assert.Same(fx.FxObjects[0], again.FxObjects[0]);
         Assert.Equal("FX_Coin", again.FxObjects[2].name);
         Assert.Same(anchors[2], again.FxObjects[2].transform.parent);
+
+        Effect withNullAnchor = new Effect("Effect/FX_Coin", new List<Transform> { anchors[0], null }, -1);
+        Assert.Same(fx.FxObjects[0], withNullAnchor.FxObjects[0]);
+        Assert.Equal("FX_Coin", withNullAnchor.FxObjects[1].name);
 
         GameObject first = fx.FxObjects[0];
         fx.Destory();

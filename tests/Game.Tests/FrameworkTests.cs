@@ -105,6 +105,7 @@ public class FrameworkTests
         }
         Assert.Equal(new[] { "first" }, order);
         Assert.Equal(1f / 3f, tasks.Request.Progress, 3);
+        Assert.False(tasks.Request.IsDone);
 
         wait.OnTrigger();
         for (int i = 0; i < 10; i++)
@@ -113,6 +114,7 @@ public class FrameworkTests
         }
         Assert.Equal(new[] { "first", "last" }, order);
         Assert.Equal(1f, tasks.Request.Progress);
+        Assert.True(tasks.Request.IsDone);
         first.Start();
         Assert.Equal(2, order.Count);
     }
