@@ -112,6 +112,9 @@ public class Car
         catch (Exception e)
         {
             UnityEngine.Debug.LogWarning("Car.Create e : " + e);
+            // IsCreated stays false, so the caller sees the failure
+            if (onCompleted != null)
+                onCompleted();
         }
     }
 

@@ -65,6 +65,10 @@ public class CarAnimator
 
 	public bool IsPlaying(int animClip)
 	{
+		if (this.AnimatorCom == null)
+		{
+			return false;
+		}
 		return animClip == this.AnimatorCom.GetCurrentAnimatorStateInfo(0).fullPathHash;
 	}
 

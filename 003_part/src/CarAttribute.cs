@@ -18,9 +18,11 @@ public class CarAttribute
 
 	public CarAttribute(CarAttribute attribute)
 	{
+		SpeedMin = attribute.SpeedMin;
 		Acceleration= attribute.Acceleration;
 		SpeedMax= attribute.SpeedMax;
 		Handling			= attribute.Handling;
+		BrakeHandling = attribute.BrakeHandling;
 		BrakeAccel = attribute.BrakeAccel;
 		SkillID = attribute.SkillID;
 		WheelDiameter = attribute.WheelDiameter;

@@ -90,6 +90,8 @@ public class CarObject : MonoBehaviour
         // 销毁车轮
         for (int i = 0; i < WheelObjs.Length; i++)
         {
+            if (WheelObjs[i] == null)       // 上个车身缺少该车轮
+                continue;
             Transform wheel = WheelObjs[i].GetChild(0);
             Object.Destroy(wheel.gameObject);
         }
@@ -386,9 +388,12 @@ public class CarObject : MonoBehaviour
         CreateWheels();
         CreateDummyPoint();
 
-        var box = Dp_Light_FL.position.z - Dp_Light_RL.position.z;
-        _car.Info.Status.BodyLength = box;
-        _car.Info.Status.FrontLength = Dp_Light_FL.position.z - BodyMeshRenderObj.transform.parent.Find("D_Wheel_FL").position.z;
+        if (Dp_Light_FL != null && Dp_Light_RL != null)
+        {
+            var box = Dp_Light_FL.position.z - Dp_Light_RL.position.z;
+            _car.Info.Status.BodyLength = box;
+            _car.Info.Status.FrontLength = Dp_Light_FL.position.z - BodyMeshRenderObj.transform.parent.Find("D_Wheel_FL").position.z;
+        }
 
         _car.IsCreated = true;
         if (_onCompleted != null)
@@ -398,12 +403,12 @@ public class CarObject : MonoBehaviour
 
     private void UpdateBody()
     {
-        if (Dp_Seat_FL != null)
+        if (Dp_Seat_FL != null && _bodyTransform.Find("D_Seat_FL") != null)
         {
             Dp_Seat_FL.position = _bodyTransform.Find("D_Seat_FL").position;
             Dp_Seat_FL.rotation = Quaternion.LookRotation(_bodyTransform.Find("D_Seat_FL").forward);
         }
-        if (Dp_Seat_FR != null)
+        if (Dp_Seat_FR != null && _bodyTransform.Find("D_Seat_FR") != null)
         {
             Dp_Seat_FR.position = _bodyTransform.Find("D_Seat_FR").position;
             Dp_Seat_FR.rotation = Quaternion.LookRotation(_bodyTransform.Find("D_Seat_FR").forward);
@@ -417,16 +422,19 @@ public class CarObject : MonoBehaviour
         _car.ReCreateFxVentFire();
         UpdateEffectDummyPoints();
 
-        var box = Dp_Front.position.z - Dp_Rear.position.z;
-        _car.Info.Status.BodyLength = box;
-        _car.Info.Status.FrontLength = Dp_Front.position.z - _chassisMesh.position.z;
+        if (Dp_Front != null && Dp_Rear != null)
+        {
+            var box = Dp_Front.position.z - Dp_Rear.position.z;
+            _car.Info.Status.BodyLength = box;
+            _car.Info.Status.FrontLength = Dp_Front.position.z - _chassisMesh.position.z;
+        }
 
         _car.EventListener.OnChangeBodyCompleted();
     }
 
     private void UpdateEffectDummyPoints()
     {
-        var _bounds = BodyMeshRenderObj.GetComponent<MeshFilter>().mesh.bounds;
+        var _bounds = BodyMeshRenderObj.GetComponent<MeshFilter>().sharedMesh.bounds;
         var z = Mathf.Abs(BodyMeshRenderObj.transform.parent.Find("D_Wheel_FL").localPosition.z);
         var pos = _bounds.center + Vector3.forward *-1* z;
         if (Dp_OriginalPoint != null)
@@ -656,7 +664,7 @@ public class CarObject : MonoBehaviour
             else
             {
                 Object.Destroy(Dp_Front.gameObject);
-                Dp_GasLight_01 = null;
+                Dp_Front = null;
             }
         }
         
@@ -671,7 +679,7 @@ public class CarObject : MonoBehaviour
             else
             {
                 Object.Destroy(Dp_Rear.gameObject);
-                Dp_GasLight_01 = null;
+                Dp_Rear = null;
             }
         }
         
@@ -686,7 +694,7 @@ public class CarObject : MonoBehaviour
             else
             {
                 Object.Destroy(Dp_Left.gameObject);
-                Dp_GasLight_01 = null;
+                Dp_Left = null;
             }
         }
         if (Dp_Right)
@@ -700,7 +708,7 @@ public class CarObject : MonoBehaviour
             else
             {
                 Object.Destroy(Dp_Right.gameObject);
-                Dp_GasLight_01 = null;
+                Dp_Right = null;
             }
         }
     

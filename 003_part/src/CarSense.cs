@@ -107,7 +107,7 @@ public class CarSense
 		{
 			RaycastHit hit;
 			int layer = 1 << LayerMask.NameToLayer("Terrain");
-			if (Physics.Raycast(p0 + Vector3.up, p1 - p0 + Vector3.up, out hit, Mathf.Sqrt(dist), layer)) {
+			if (Physics.Raycast(p0 + Vector3.up, p1 - p0, out hit, Mathf.Sqrt(dist), layer)) {
 				need_index = _car.Info.Status.LaneIndex;
 			}
 		}
@@ -131,7 +131,7 @@ public class CarSense
 		if(_collider == null)
 			return;
 
-		Vector3 _car_center = _collider.center + _car.CarObj.BodyMeshRenderObj.parent.position;
+		Vector3 _car_center = _car.CarObj.BodyMeshRenderObj.parent.TransformPoint(_collider.center);
 		
 		Vector3 _car_center_left_forward = _car_center + _car.CarObj.CarTransform.right * -_collider.size.x * 0.5f + _car.CarObj.CarTransform.forward * _collider.size.z * 0.5f;
 		Vector3 _car_center_right_forward = _car_center + _car.CarObj.CarTransform.right * _collider.size.x * 0.5f + _car.CarObj.CarTransform.forward * _collider.size.z * 0.5f;
@@ -190,7 +190,10 @@ public class CarSense
 	private void HitSomething(List<RaycastHit> hitList)
 	{
 		if(hitList == null || hitList.Count == 0)
+		{
+			_lastHithashCodes.Clear();
 			return;
+		}
 
 		_hitList.Clear();
 		for(int i=0;i < hitList.Count;++i)

@@ -36,6 +36,11 @@ namespace UnityEngine
         {
             get { return _mesh ?? (_mesh = new Mesh()); }
         }
+
+        public Mesh sharedMesh
+        {
+            get { return mesh; }
+        }
     }
 
     public class Renderer : Component

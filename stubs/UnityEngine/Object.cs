@@ -344,6 +344,11 @@ namespace UnityEngine
             set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
 
+        public Vector3 TransformPoint(Vector3 position)
+        {
+            return PointToWorld(position);
+        }
+
         internal Vector3 PointToWorld(Vector3 local)
         {
             return position + Quaternion.Rotate(rotation, Vector3.Scale(lossyScale, local));

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -30,6 +31,48 @@ public class CarTests
         TestGame.Run(TestGame.Frame);
         Assert.Null(GameCarManager.Instance.GetCar("Test"));
         Assert.True(car.CarObj == null);
+
+        CarSetting plain = new CarSetting();
+        plain.CarDataName = setting.DataName;
+        plain.Attr.SpeedMin = 20;
+        plain.Attr.BrakeHandling = 0.5f;
+        Car core = new Car();
+        core.Create("Plain", plain, null, Vector3.zero, Vector3.forward, null);
+        Assert.Equal(20, core.Info.Setting.Attr.SpeedMin);
+        Assert.Equal(0.5f, core.Info.Setting.Attr.BrakeHandling);
+    }
+
+    [Fact]
+    public void ACarBodyWithoutSomeDummyPointsIsCreatedAndChangedToAndFrom()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        TestGame.Boot(false);
+        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        string sport = Path.Combine(TestGame.Root, "Build", "windows", "asset", "car", "sport");
+        string[] missing = { "Wheel ", "D_Seat_", "D_Light_FL", "D_Front", "D_Rear", "D_Left", "D_Right" };
+        File.WriteAllLines(Path.Combine(sport, "car_bare.ab"), File.ReadAllLines(Path.Combine(sport, "car_sport01.ab"))
+            .Where(l => !missing.Any(m => l.Trim().StartsWith(m))).Select(l => l.Replace("Car_Sport01", "Car_Bare")));
+        int created = 0;
+        foreach (string body in new[] { "Bare", "Sport01" })
+        {
+            GameCarSetting setting = new GameCarSetting();
+            setting.DataName = "Car/Sport/Car_" + body;
+            GameCarManager.Instance.CreateCar(body, setting, GameCar.ControllerType.NPC1, null, Vector3.zero, Vector3.forward, ar => created++);
+        }
+        Assert.True(TestGame.RunUntil(() => created == 2, 10));
+        Assert.True(GameCarManager.Instance.GetCar("Bare").IsCreated);
+
+        GameCar car = GameCarManager.Instance.GetCar("Sport01");
+        int changed = 0;
+        car.EventListener.ChangeBodyCompletedHander += () => changed++;
+        car.CarObj.ChangeBody("Car/Sport/Car_Bare");
+        Assert.True(TestGame.RunUntil(() => changed == 1, 5));
+        Assert.NotNull(car.CarObj.Dp_GasLight_01);
+        Assert.Null(car.CarObj.Dp_Rear);
+        car.CarObj.ChangeBody("Car/Sport/Car_Sport01");
+        Assert.True(TestGame.RunUntil(() => changed == 2, 5));
+        Assert.Equal(4.4f, car.Info.Status.BodyLength, 1);
     }
 
     [Fact]
