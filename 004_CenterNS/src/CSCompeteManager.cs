@@ -103,6 +103,7 @@ public class CSCompeteManager
                     }
                 }
             }
+            _waitForRemove.Clear();
         }
     }
 }

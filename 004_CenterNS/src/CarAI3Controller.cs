@@ -12,7 +12,7 @@ public class CarAI3Controller : CarController
         Type = GameCar.ControllerType.AI3;
         LaggingDist = 50;
         FollowPlayerDist = 8;
-        _defaultHanding = _car.Info.Setting.Attr.Handling*100;
+        _defaultHanding = _car.Info.Setting.Attr.Handling;
     }
 
     public override void Update()

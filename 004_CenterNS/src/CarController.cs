@@ -316,7 +316,7 @@ public class CarController
 			{
 				laneClear = true;
 			}
-			if (laneClear)
+			if (laneClear && targetLane != -1)
 			{
 				if (targetLane > _car.Info.Status.LaneIndex)
 				{

@@ -91,7 +91,7 @@ public class CarGoToHitPointState : CarState {
 					_car.Info.Status.CurRacewayMileage = 0f;
 				}
 				
-				if (_car.StateMgr.CurStateId != CarOverStopState.ID || _car.StateMgr.CurStateId != CarOverRollState.ID)
+				if (_car.StateMgr.CurStateId != CarOverStopState.ID && _car.StateMgr.CurStateId != CarOverRollState.ID)
 				{
 					_car.StateMgr.ChangeState(CarRunState.ID);
 				}

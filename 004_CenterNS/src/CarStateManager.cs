@@ -318,6 +318,7 @@ public class CarStateManager
                     if (Time.timeScale >= 1)
                     {
                         Time.timeScale = 1;
+                        IsStop = false;
                         _btStartScale = 0;
                         _btDuration = 0;
                         _btCDTime = 0;

@@ -31,7 +31,7 @@ public class CarUserController : CarController
 				{
 					_car.TriggerLeft(down: false);
 				}
-				else if (Input.GetKeyDown(KeyCode.D) || Input.GetKeyDown(KeyCode.RightArrow))
+				if (Input.GetKeyDown(KeyCode.D) || Input.GetKeyDown(KeyCode.RightArrow))
 				{
 					_car.TriggerRight(down: true);
 				}

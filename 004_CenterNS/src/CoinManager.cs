@@ -241,6 +241,16 @@ class CreateCoinTask : Task
         _isCompleted = false;
 
         var obj = PoolManager.GetObjectFromPool(CoinManager.Instance.DataName);
+        // placed at its raceway point, under the coin root
+        SamplePoint sp = _curRacewayObj.GetPoint(_laneIndex, _curRacewayMileage);
+        obj.transform.parent = CoinManager.Instance.RootObj;
+        if (sp != null)
+        {
+            obj.transform.position = sp.Position;
+            obj.transform.rotation = Quaternion.LookRotation(sp.Direction);
+        }
+        CoinManager.Instance._createdCoins.Add(obj);
+        _isCompleted = true;
     }
 
     public override void Update()

@@ -88,8 +88,11 @@ public class GameCar : Car
 
             if (gameCar == null || !gameCar.IsCreated)
             {
-				var bc = CarObj.BodyMeshRenderObj.parent.GetComponent<BoxCollider>();
-				bc.enabled = false;
+				if (CarObj != null && CarObj.BodyMeshRenderObj != null)
+				{
+					var bc = CarObj.BodyMeshRenderObj.parent.GetComponent<BoxCollider>();
+					bc.enabled = false;
+				}
 				
 				if (onCompleted != null)
 				{
@@ -150,7 +153,7 @@ public class GameCar : Car
 
             gameCar.Info.Setting.Attr.Acceleration = GCSetting.Acceleration;
             gameCar.Info.Setting.Attr.BrakeAccel = GCSetting.BrakeAccel;
-			gameCar.Info.Setting.Attr.Handling = GCSetting.Handling;
+			gameCar.Info.Setting.Attr.Handling = GCSetting.Handling/100;
 			gameCar.Info.Setting.Attr.SpeedMax = GCSetting.SpeedMax;
             gameCar.CStatus.Life = (int)GCSetting.Life;
 			
@@ -171,7 +174,7 @@ public class GameCar : Car
         GCSetting.Copy(setting);
         Info.Setting.Attr.Acceleration = GCSetting.Acceleration;
         Info.Setting.Attr.BrakeAccel = GCSetting.BrakeAccel;
-        Info.Setting.Attr.Handling = GCSetting.Handling;
+        Info.Setting.Attr.Handling = GCSetting.Handling/100;
         Info.Setting.Attr.SpeedMax = GCSetting.SpeedMax;
         CStatus.Life = (int)GCSetting.Life;
     }

@@ -163,7 +163,7 @@ public class SpawnNPCInfo
         else if (RacewayMileage < 0)
         {
             RacewayObj = RacewayObj.LastRacewayObject;
-            RacewayMileage = RacewayObj.TotalMileage;
+            RacewayMileage = RacewayObj != null ? RacewayObj.TotalMileage : 0;
         }
 
         if (RacewayObj == null)
@@ -286,7 +286,7 @@ public class PickUpManager
 
         if (PickUpRoot != null)
         {
-            for (int i = 0; i < PickUpRoot.childCount - 1; ++i)
+            for (int i = 0; i < PickUpRoot.childCount; ++i)
             {
                 GameCarManager.Instance.DestoryCar(PickUpRoot.GetChild(i).name);
             }

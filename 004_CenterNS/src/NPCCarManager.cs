@@ -242,7 +242,7 @@ public class NPCCarManager
 
         if (NpcRuntimeRoot != null)
         {
-            for (int i = 0; i < NpcRuntimeRoot.childCount - 1; i++)
+            for (int i = 0; i < NpcRuntimeRoot.childCount; i++)
             {
                 GameCarManager.Instance.DestoryCar(NpcRuntimeRoot.GetChild(i).name);
             }
@@ -850,7 +850,7 @@ public class NPCCarManager
 
             bool ispolice = true;
 
-            int og = UnityEngine.Random.Range(0, CacheCars.Count + CacheAICars.Count);
+            int og = UnityEngine.Random.Range(0, CacheCars.Count + (IsPolice ? CachePoliceCars.Count : CacheAICars.Count));
             if (og < CacheCars.Count)
             {
                 curCar = CacheCars[og];
@@ -1185,7 +1185,7 @@ public class NPCCarManager
             curCar.Info.Status.CurRacewayMileage = _lastRacewayMileage;
         }
 
-        SamplePoint sp = _lastRacewayObj.GetPoint(laneIndex, _lastRacewayMileage);
+        SamplePoint sp = curCar.Info.Status.CurRacewayObj.GetPoint(laneIndex, curCar.Info.Status.CurRacewayMileage);
         curCar.CarObj.CarTransform.position = (sp.Position);
         curCar.CarObj.CarTransform.rotation = Quaternion.LookRotation(sp.Direction);
 

@@ -270,6 +270,7 @@ public class PlayManager
         ModeInfo.HasCountdown = false;
         ModeInfo.HasCheck = false;
         ModeInfo.HasTerminal = false;
+        TerminalPointPassID = -1;
 
         if (_playerCar != null)
         {

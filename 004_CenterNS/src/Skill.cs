@@ -157,6 +157,9 @@ public class Skill01 : Skill
 	{
 		base.OnPlayEnd();
 		_fxCarBuff.Stop();
+		// a lane change still running keeps its effect until now
+		_fxLeftSkill.Stop();
+		_fxRightSkill.Stop();
 
 		_car.Info.Status.AttrBuff.HandlingAddtion = 0;
 	}

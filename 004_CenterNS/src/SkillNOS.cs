@@ -207,6 +207,7 @@ public class SkillNOS : Skill
                 _car.Info.Status.AttrBuff.SpeedMaxAddtion = _car.Info.Setting.Attr.SpeedMax * NOSAddition_Level3;
                 break;
             case 4:
+            case NOSLEVEL:
                 _car.Info.Status.AttrBuff.SpeedMaxAddtion = _car.Info.Setting.Attr.SpeedMax * NOSAddition_Level4;
                 break;
        }

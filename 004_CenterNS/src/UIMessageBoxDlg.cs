@@ -83,9 +83,11 @@ public class UIMessageBoxDlg
 
         if (_onResponse != null)
         {
-            _ar.ResultCode = 0;
-            _onResponse(_ar);
+            // cleared first: the response may show another box with its own callback
+            System.Action<AsyncResult> onResponse = _onResponse;
             _onResponse = null;
+            _ar.ResultCode = 0;
+            onResponse(_ar);
         }
     }
 
@@ -98,9 +100,10 @@ public class UIMessageBoxDlg
 		
         if (_onResponse != null)
         {
-            _ar.ResultCode = 1 ;
-            _onResponse(_ar);
+            System.Action<AsyncResult> onResponse = _onResponse;
             _onResponse = null;
+            _ar.ResultCode = 1 ;
+            onResponse(_ar);
         }
     }
 
@@ -113,9 +116,10 @@ public class UIMessageBoxDlg
 	
         if (_onResponse != null)
         {
-            _ar.ResultCode = 0;
-            _onResponse(_ar);
+            System.Action<AsyncResult> onResponse = _onResponse;
             _onResponse = null;
+            _ar.ResultCode = 0;
+            onResponse(_ar);
         }
     }
 }

@@ -32,6 +32,14 @@ public class CarTests
         Assert.Null(GameCarManager.Instance.GetCar("Test"));
         Assert.True(car.CarObj == null);
 
+        File.WriteAllBytes(Path.Combine(TestGame.Root, "Build", "windows", "asset", "car", "npccar", "npc_car_broken.ab"), new byte[] { 0xff, 0xfe, 0 });
+        GameCarSetting broken = new GameCarSetting();
+        broken.DataName = "Car/NPCCar/NPC_Car_Broken";
+        AsyncResult failed = null;
+        GameCarManager.Instance.CreateCar("Broken", broken, GameCar.ControllerType.NPC1, null, Vector3.zero, Vector3.forward, ar => failed = ar);
+        Assert.True(TestGame.RunUntil(() => failed != null, 10));
+        Assert.False(GameCarManager.Instance.GetCar("Broken").IsCreated);
+
         CarSetting plain = new CarSetting();
         plain.CarDataName = setting.DataName;
         plain.Attr.SpeedMin = 20;
@@ -81,8 +89,12 @@ public class CarTests
         if (Sandbox.Enter(this)) return;
         TestGame.NewDataRoot();
         TestGame.FastTraffic();
+        File.WriteAllText(TestGame.ScriptFile("cars.csv"), File.ReadAllText(TestGame.ScriptFile("cars.csv")).Replace("Car_Sport01,Car,150,20,50,100,3,4,", "Car_Sport01,Car,150,20,50,100,3,5,"));
         GameCar player = TestGame.StartRace();
         Assert.True(player.IsControlled);
+        Assert.Equal(0.5f, player.Info.Setting.Attr.Handling, 3);
+        player.UpdateGSetting(player.GCSetting);
+        Assert.Equal(0.5f, player.Info.Setting.Attr.Handling, 3);
 
         TestGame.Run(3);
         Assert.True(player.Info.Status.Speed > 100f);
@@ -100,7 +112,9 @@ public class CarTests
         TestGame.Tap(KeyCode.W);
         Assert.False(player.CurNOS.IsPlaying);
         Assert.True(TestGame.RunUntil(() => player.CurNOS.PlayDeltaTime > player.CurNOS.NOSCD, 15));
+        player.Info.Status.CurCombo = 5;
         TestGame.Tap(KeyCode.UpArrow);
+        Assert.Equal(5, player.CurrentNOSLevel);
         Assert.True(player.CurNOS.IsPlaying);
         Assert.True(player.Info.Status.AttrBuff.SpeedMaxAddtion > 0f);
         Assert.True(TestGame.RunUntil(() => player.Info.Status.Speed > player.Info.Setting.Attr.SpeedMax, 3));
@@ -129,6 +143,13 @@ public class CarTests
         Assert.Equal(player.GCSetting.Life, player.CStatus.Life);
         Assert.Equal(1f, Time.timeScale);
         Assert.False(player.Info.Status.AttrBuff.IgnoreCol);
+
+        player.StateMgr.ToggerStopTime(0.2f);
+        TestGame.Run(0.5f);
+        Assert.Equal(1f, Time.timeScale);
+        player.StateMgr.ToggerBulletTime(0.3f, 0.2f, 0.5f);
+        TestGame.Run(3f);
+        Assert.Equal(0.5f, Time.timeScale);
     }
 
     [Fact]
@@ -149,6 +170,27 @@ public class CarTests
         Assert.True(TestGame.RunUntil(() => !traffic.IsStart, 30));
         Assert.True(player.RequestDistance(traffic) < -NPCCarManager.Instance.DestroyDistance || traffic.CarObj.transform.position.y == 999f);
         Assert.Contains(traffic, NPCCarManager.Instance.CacheCars);
+
+        NPCCarManager.Instance.Reset();
+        TestGame.Run(TestGame.Frame);
+        Assert.Equal(0, GameObject.Find("GameApp/DP_NPC/NPC_Runtime").transform.childCount);
+    }
+
+    [Fact]
+    public void InPoliceModePoliceCarsAreSpawnedFromTheirOwnCache()
+    {
+        if (Sandbox.Enter(this)) return;
+        TestGame.NewDataRoot();
+        NPCCarManager.Instance.NpcAIPercentage = 0.5f;
+        NPCCarManager.Instance.IsPolice = true;
+        GameCar player = TestGame.StartRace();
+        int failedSpawns = 0;
+        Application.logMessageReceived += (text, stack, type) => failedSpawns += text.StartsWith("NPCCarManager.SpawnNPC e") ? 1 : 0;
+
+        Assert.True(TestGame.RunUntil(() => NPCCarManager.Instance.CachePoliceCars.Count < NPCCarManager.Instance.CacheAICars.Count, 20));
+        TestGame.Run(20);
+        Assert.Equal(0, failedSpawns);
+        Assert.Contains(GameCarManager.Instance.GetCarList().Select(GameCarManager.Instance.GetCar), c => c.IsStart && c.CurCtrllerType == GameCar.ControllerType.NPC2);
     }
 
     [Fact]
@@ -195,5 +237,13 @@ public class CarTests
             Assert.False(skill.IsOn);
             Assert.True(TestGame.RunUntil(() => !skill.IsCDing, 4));
         }
+
+        TestGame.Tap(KeyCode.S);
+        Assert.True(TestGame.RunUntil(() => skill.PlayDeltaTime < 0.1f, 11));
+        TestGame.Tap(KeyCode.D);
+        Assert.Equal("CarChangeLaneState", player.StateMgr.CurStateId);
+        Assert.True(TestGame.RunUntil(() => player.StateMgr.CurStateId == "CarRunState", 2));
+        Assert.False(skill.IsOn);
+        Assert.False(player.CarObj.Dp_OriginalPoint.Find("FX_Skill01_Right").gameObject.activeSelf);
     }
 }

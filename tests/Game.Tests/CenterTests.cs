@@ -54,6 +54,9 @@ public class CenterTests
         Assert.False(user.HasSignOn());
         DateTime day = new DateTime(2026, 12, 18);
         user.SignOn(day);
+        MissionData missions = new MissionData();
+        missions.MissionID[1] = 3;
+        user.Offline.MissionData.Add(missions);
         user.Save();
 
         UserData loaded = new UserData();
@@ -63,6 +66,7 @@ public class CenterTests
         Assert.Equal(5000, loaded.Currency[money]);
         Assert.True(loaded.IsTutorialCompleted(7));
         Assert.True(loaded.HasCar(1001));
+        Assert.Equal(3, loaded.Offline.MissionData[0].MissionID[1]);
     }
 
     [Fact]
@@ -168,6 +172,18 @@ public class CenterTests
         Assert.Equal("Second line", panel.ShopMessageBoxDlg.TxStatus1.text);
         EngineHost.Click(Find("GUIRoot/Canvas/UICommonPanel/ShopMessageBoxDlg/BT_Button0"));
         Assert.Equal(new[] { "1 p1", "0 p2", "0 p3" }, answers.ConvertAll(a => a.ResultCode + " " + a.Param));
+
+        string box = "GUIRoot/Canvas/UICommonPanel/MessageBoxDlg/";
+        panel.ShowMessageBoxDlg_YesNo("1", "", "Yes", "No", a1 =>
+            panel.ShowMessageBoxDlg_YesNo("2", "", "Yes", "No", a2 =>
+                panel.ShowMessageBoxDlg_Done("3", "", "OK", a3 =>
+                    panel.ShowMessageBoxDlg_Done("4", "", "OK", a4 => answers.Add(new AsyncResult(a4.ResultCode, a4.Param)), "p5"), null), null), null);
+        EngineHost.Click(Find(box + "BT_Button1"));
+        EngineHost.Click(Find(box + "BT_Button0"));
+        EngineHost.Click(Find(box + "BT_ButtonDone"));
+        Assert.Equal("4", panel.MessageBoxDlg.TxTitle.text);
+        EngineHost.Click(Find(box + "BT_ButtonDone"));
+        Assert.Equal("0 p5", answers[3].ResultCode + " " + answers[3].Param);
 
         panel.ToggleWaittingDlg(true, "Loading");
         Assert.True(panel.WaittingDlg.Obj.activeSelf);

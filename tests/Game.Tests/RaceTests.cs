@@ -161,15 +161,24 @@ public class RaceTests
         if (Sandbox.Enter(this, type)) return;
         TestGame.NewDataRoot();
         TestGame.FastTraffic();
-        TestGame.AddRows("cars.csv", "1002,Car/Sport/Car_Sport02,Car,40,20,0.5,100,3,4,5,,,,,,,,,,,,,,,,,,");
+        TestGame.AddRows("cars.csv", "1002,Car/Sport/Car_Sport02,Car,40,20,50,100,3,4,5,,,,,,,,,,,,,,,,,,");
         TestGame.AddRows("competes.csv", "7," + type + ",1002,0,15,300,2,5");
         List<string> events = new List<string>();
         CSCompeteManager.Instance.CSCompeteAddHander = (id, t) => events.Add("start " + id + " " + t);
         GameCar player = TestGame.StartRace();
         CSCompeteManager.Instance.CSCompeteResultHander += (id, won) => events.Add("result " + id + " " + won);
 
+        if (type == "AI3")
+        {
+            TestGame.Run(TestGame.Frame);
+            Assert.Equal(0.5f, GameCarManager.Instance.GetCar("MatchCar7").Info.Setting.Attr.Handling, 3);
+        }
         Assert.True(TestGame.RunUntil(() => events.Count == 2, 20));
         Assert.Equal(new[] { "start 7 " + type, "result 7 True" }, events);
+        TestGame.Run(TestGame.Frame);
+        CSCompeteManager.Instance.Add(new CSCompete(7, CSCompeteManager.CSCompeteType.AI1, null, 0, 0, 0));
+        TestGame.Run(TestGame.Frame);
+        Assert.NotNull(CSCompeteManager.Instance.Get(7));
         if (type == "AI2" || type == "AI3" || type.StartsWith("PVP"))
         {
             Assert.Equal(1, player.CStatus.PassCount);

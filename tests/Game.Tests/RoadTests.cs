@@ -86,6 +86,19 @@ public class RoadTests
         Assert.Contains(coin, PickUpManager.Instance.CacheCoins);
         Assert.DoesNotContain(coin, PickUpManager.Instance._createdPickUps);
         Assert.NotNull(player.CarObj.Dp_Front.Find("FX_CoinStar"));
+
+        PickUpManager.Instance.Reset();
+        TestGame.Run(TestGame.Frame);
+        Assert.Equal(0, GameObject.Find("GameApp/DP_PickUp").transform.childCount);
+
+        bool pool = false;
+        CoinManager.Instance.Init(() => pool = true);
+        Assert.True(TestGame.RunUntil(() => pool, 5));
+        CoinManager.Instance.Start();
+        Assert.True(TestGame.RunUntil(() => { CoinManager.Instance.Update(); return CoinManager.Instance._createdCoins.Count == 2; }, 10));
+        Transform placed = CoinManager.Instance._createdCoins[1].transform;
+        Assert.Same(CoinManager.Instance.RootObj, placed.parent);
+        Assert.True(placed.position.z > player.CarObj.transform.position.z);
     }
 
     [Fact]

@@ -36,6 +36,11 @@ namespace CenterNS
             Graphic = data.Graphic;
             Control = data.Control;
             Language = data.Language;
+            MissionData.Clear();
+            for (int i = 0; i < data.MissionData.Count; ++i)
+            {
+                MissionData.Add(new MissionData(data.MissionData[i]));
+            }
         }
     }
 
