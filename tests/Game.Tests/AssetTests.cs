@@ -6,18 +6,11 @@ using Xunit;
 /// <summary>Job 2: asset loading, effects and the object pool.</summary>
 public class AssetTests
 {
-    static void BootWithoutTrack()
-    {
-        TestGame.NewDataRoot();
-        TestGame.Boot(false);
-        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
-    }
-
     [Fact]
     public void LoadsRunOneAtATimeInTheOrderAsked()
     {
         if (Sandbox.Enter(this)) return;
-        BootWithoutTrack();
+        TestGame.BootWithoutTrack();
         File.WriteAllBytes(Path.Combine(TestGame.Root, "Build", "windows", "asset", "effect", "fx_broken.ab"), new byte[] { 0xff, 0xfe, 0 });
         File.WriteAllBytes(Path.Combine(TestGame.Root, "Build", "windows", "asset", "level", "area", "broken.ab"), new byte[] { 0xff, 0xfe, 0 });
         List<string> done = new List<string>();
@@ -54,7 +47,7 @@ public class AssetTests
     public void AnEffectPlacesACopyUnderEachAnchorAndAReuseLoadsNothing()
     {
         if (Sandbox.Enter(this)) return;
-        BootWithoutTrack();
+        TestGame.BootWithoutTrack();
         List<Transform> anchors = new List<Transform> { new GameObject("A").transform, new GameObject("B").transform };
         bool created = false;
         Effect fx = new Effect("Effect/FX_Coin", anchors, -1, () => created = true);
@@ -91,7 +84,7 @@ public class AssetTests
     public void APoolHandsOutActiveCopiesGrowsWhenEmptyAndTakesThemBack()
     {
         if (Sandbox.Enter(this)) return;
-        BootWithoutTrack();
+        TestGame.BootWithoutTrack();
         int ready = 0;
         PoolManager.CreatePool("Effect/FX_Coin", 2, () => ready++);
         PoolManager.CreatePool("Effect/FX_Coin", 5, () => ready++);

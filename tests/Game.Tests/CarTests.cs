@@ -11,9 +11,7 @@ public class CarTests
     public void ACarCreatedFromAPlaceholderBodyCompletesAndCanBeDestroyed()
     {
         if (Sandbox.Enter(this)) return;
-        TestGame.NewDataRoot();
-        TestGame.Boot(false);
-        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        TestGame.BootWithoutTrack();
         GameCarSetting setting = new GameCarSetting();
         setting.DataName = "Car/NPCCar/NPC_Car_02";
         AsyncResult done = null;
@@ -54,9 +52,7 @@ public class CarTests
     public void ACarBodyWithoutSomeDummyPointsIsCreatedAndChangedToAndFrom()
     {
         if (Sandbox.Enter(this)) return;
-        TestGame.NewDataRoot();
-        TestGame.Boot(false);
-        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        TestGame.BootWithoutTrack();
         string sport = Path.Combine(TestGame.Root, "Build", "windows", "asset", "car", "sport");
         string[] missing = { "Wheel ", "D_Seat_", "D_Light_FL", "D_Front", "D_Rear", "D_Left", "D_Right" };
         File.WriteAllLines(Path.Combine(sport, "car_bare.ab"), File.ReadAllLines(Path.Combine(sport, "car_sport01.ab"))

@@ -74,6 +74,14 @@ static class TestGame
         EngineHost.LoadLayout(Path.Combine("Data", "layout", "Startup.txt"));
     }
 
+    /// <summary>A new data root and the start without a track, run until Root is initialised.</summary>
+    public static void BootWithoutTrack()
+    {
+        NewDataRoot();
+        Boot(false);
+        RunUntil(() => global::Root.Instance.Initialised, 5);
+    }
+
     public static void Run(float seconds)
     {
         for (float t = 0; t < seconds; t += Frame)

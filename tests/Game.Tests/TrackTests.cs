@@ -143,9 +143,7 @@ public class TrackTests
     public void ALoopingTrackLoadsItsScenesAgainANewInitReplacesThemAndASceneWithoutItsRootIsSkipped()
     {
         if (Sandbox.Enter(this)) return;
-        TestGame.NewDataRoot();
-        TestGame.Boot(false);
-        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        TestGame.BootWithoutTrack();
         List<string> blocks = new List<string>();
         for (int i = 1; i <= 4; i++)
         {
@@ -181,9 +179,7 @@ public class TrackTests
     public void AVisibleObjectLoadsItsPieceOnce()
     {
         if (Sandbox.Enter(this)) return;
-        TestGame.NewDataRoot();
-        TestGame.Boot(false);
-        TestGame.RunUntil(() => Root.Instance.Initialised, 5);
+        TestGame.BootWithoutTrack();
 
         VisibleObject piece = new GameObject("Piece").AddComponent<VisibleObject>();
         piece.DataName = "Effect/FX_Coin";
