@@ -75,8 +75,8 @@ public class VisibleObject : MonoBehaviour
         // Results without an object are dropped.
         Root.Instance.AssetMgr.LoadBundleAsync(DataName, (LoadObjectResult lor) =>
         {
+            _loading = false;
             VisibleObject vo = (VisibleObject)lor.AsyncState;
-            vo._loading = false;
             if (vo != null && lor.Obj != null)
             {
                 vo.OnCreate(lor.Obj);
