@@ -1185,7 +1185,9 @@ public class NPCCarManager
             curCar.Info.Status.CurRacewayMileage = _lastRacewayMileage;
         }
 
-        SamplePoint sp = curCar.Info.Status.CurRacewayObj.GetPoint(laneIndex, curCar.Info.Status.CurRacewayMileage);
+        SamplePoint sp = curCar.Info.Status.CurRacewayObj != null
+            ? curCar.Info.Status.CurRacewayObj.GetPoint(laneIndex, curCar.Info.Status.CurRacewayMileage)
+            : _lastRacewayObj.GetPoint(laneIndex, _lastRacewayMileage);
         curCar.CarObj.CarTransform.position = (sp.Position);
         curCar.CarObj.CarTransform.rotation = Quaternion.LookRotation(sp.Direction);
 

@@ -154,6 +154,8 @@ public class CarTests
         if (Sandbox.Enter(this)) return;
         TestGame.NewDataRoot();
         TestGame.SetRace("OneWay", "false");
+        int failedSpawns = 0;
+        Application.logMessageReceived += (text, stack, type) => failedSpawns += text.StartsWith("NPCCarManager.SpawnNPC e") || text.Contains("CacheCars is null") ? 1 : 0;
         GameCar player = TestGame.StartRace();
         GameCar traffic = TestGame.RunningTraffic();
 
@@ -166,6 +168,12 @@ public class CarTests
         Assert.True(TestGame.RunUntil(() => !traffic.IsStart, 30));
         Assert.True(player.RequestDistance(traffic) < -NPCCarManager.Instance.DestroyDistance || traffic.CarObj.transform.position.y == 999f);
         Assert.Contains(traffic, NPCCarManager.Instance.CacheCars);
+        // Clear of the oncoming lanes, the player drives on while oncoming cars keep coming.
+        TestGame.Tap(KeyCode.D);
+        TestGame.Run(1f);
+        TestGame.Tap(KeyCode.D);
+        TestGame.Run(20f);
+        Assert.Equal(0, failedSpawns);
 
         NPCCarManager.Instance.Reset();
         TestGame.Run(TestGame.Frame);
