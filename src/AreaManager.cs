@@ -335,7 +335,7 @@ public class AreaManager
         {
             RemoveBlock();
         }
-        sceneBlockIndex = sceneBlockIndex % (_sceneBlockCfgRowCount);
+        sceneBlockIndex = sceneBlockIndex % _sceneBlockCfgRowCount;
         string sceneBlockName = _sceneBlockCfg[sceneBlockIndex];
         if (string.IsNullOrEmpty(sceneBlockName))
         {

@@ -198,7 +198,7 @@ public class BezierCurveObject : MonoBehaviour
 
                 dir = (lastEle.position - eleObj0.transform.position).normalized;
 
-                controlObj1.transform.position = eleObj0.transform.position + dir * (1);
+                controlObj1.transform.position = eleObj0.transform.position + dir * 1f;
                 controlObj1.transform.localRotation = Quaternion.identity;
 
                 var point1 = controlObj1.AddComponent<PointObject>();
@@ -326,7 +326,7 @@ public class BezierCurveObject : MonoBehaviour
 
                 dir = (lastEle.position - eleObj0.transform.position).normalized;
 
-                controlObj1.transform.position = eleObj0.transform.position + dir * (1);
+                controlObj1.transform.position = eleObj0.transform.position + dir * 1f;
                 controlObj1.transform.localRotation = Quaternion.identity;
 
                 var point1 = controlObj1.AddComponent<PointObject>();
