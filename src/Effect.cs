@@ -110,7 +110,7 @@ public class Effect
         _onCompleted = onCompleted;
 
         string assetBundleName, assetName;
-        Utility.Instance.GetAssetBundleName(dataName, out assetName, out assetBundleName);
+        Utility.Instance.GetAssetBundleName(dataName, out assetBundleName, out assetName);
 
         Transform cachedFx = null;
         if (_dummyPoints != null)
@@ -121,7 +121,7 @@ public class Effect
                 {
                     // The search stops at the first anchor that holds a cached copy. Null anchors
                     // are skipped.
-                    cachedFx = _dummyPoints[dpIt].Find(assetBundleName);
+                    cachedFx = _dummyPoints[dpIt].Find(assetName);
                 }
                 if (cachedFx != null)
                 {
@@ -140,7 +140,7 @@ public class Effect
                 // Anchors that already have a copy reuse it. The others get a clone of the first
                 // copy found, placed at the anchor's origin with no rotation and unit scale (a
                 // null anchor's clone stays at the root, as in OnCreate).
-                Transform cachedTargetFx = _dummyPoints[dpIt] != null ? _dummyPoints[dpIt].Find(assetBundleName) : null;
+                Transform cachedTargetFx = _dummyPoints[dpIt] != null ? _dummyPoints[dpIt].Find(assetName) : null;
                 if (cachedTargetFx == null)//不存在时 创建实例化物体
                 {
                     FxObjects[dpIt] = GameObject.Instantiate(cachedFx.gameObject) as GameObject;

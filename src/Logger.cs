@@ -52,7 +52,7 @@ public class Logger : MonoBehaviour
     #region Statistics
 
     private int rightOffset;
-    private const float KB_SIZE = 1024.0f * 1024.0f;
+    private const float MB_SIZE = 1024.0f * 1024.0f;
     private const int LOG_MAX_COUNT = 999;
     private const int WND_ID = 0x1000;
 
@@ -305,14 +305,14 @@ public class Logger : MonoBehaviour
         GUILayout.Label("FPS : " + framerate);
         if (Application.platform == RuntimePlatform.WindowsEditor)
         {
-            GUILayout.Label("Total Reserved Memory : " + (float)Profiler.GetTotalReservedMemory() / KB_SIZE + " MB");
-            GUILayout.Label("Total Allocated Memory : " + (float)Profiler.GetTotalAllocatedMemory() / KB_SIZE + " MB");
-            GUILayout.Label("Mono Heap Size : " + (float)Profiler.GetMonoHeapSize() / KB_SIZE + " MB");
-            GUILayout.Label("Mono Used Size : " + (float)Profiler.GetMonoUsedSize() / KB_SIZE + " MB");
+            GUILayout.Label("Total Reserved Memory : " + (float)Profiler.GetTotalReservedMemory() / MB_SIZE + " MB");
+            GUILayout.Label("Total Allocated Memory : " + (float)Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
+            GUILayout.Label("Mono Heap Size : " + (float)Profiler.GetMonoHeapSize() / MB_SIZE + " MB");
+            GUILayout.Label("Mono Used Size : " + (float)Profiler.GetMonoUsedSize() / MB_SIZE + " MB");
         }
         else
         {
-            GUILayout.Label("Memory : " + (float)Profiler.GetTotalAllocatedMemory() / KB_SIZE + " MB");
+            GUILayout.Label("Memory : " + (float)Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
         }
 
         GUILayout.EndArea();

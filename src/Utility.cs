@@ -192,7 +192,7 @@ public class Utility
                 obj = new GameObject("Utility");
             }
             obj.transform.parent = root;
-            ObjectEventListener.Get(obj.gameObject).UpdateEventHander += OnUtilityUpdate;
+            ObjectEventListener.Get(obj).UpdateEventHander += OnUtilityUpdate;
             _isReady = true;
         }
     }
@@ -440,13 +440,13 @@ public class Utility
             byte[] keyBytes = Encoding.UTF8.GetBytes(key);
             byte[] ivBytes = Encoding.UTF8.GetBytes(iv);
 
-            DESCryptoServiceProvider tripleDes = new DESCryptoServiceProvider();
+            DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 
             using (MemoryStream ms = new MemoryStream())
             {
                 try
                 {
-                    CryptoStream cos = new CryptoStream(ms, tripleDes.CreateEncryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
+                    CryptoStream cos = new CryptoStream(ms, des.CreateEncryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
 
                     cos.Write(unencryptedData, 0, unencryptedData.Length);
                     cos.FlushFinalBlock();
@@ -470,13 +470,13 @@ public class Utility
         byte[] keyBytes = Encoding.UTF8.GetBytes(key);
         byte[] ivBytes = Encoding.UTF8.GetBytes(iv);
 
-        DESCryptoServiceProvider tripleDes = new DESCryptoServiceProvider();
+        DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 
         using (MemoryStream ms = new MemoryStream())
         {
             try
             {
-                CryptoStream cos = new CryptoStream(ms, tripleDes.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
+                CryptoStream cos = new CryptoStream(ms, des.CreateDecryptor(keyBytes, ivBytes), CryptoStreamMode.Write);
 
                 cos.Write(encryptedData, 0, encryptedData.Length);
                 cos.FlushFinalBlock();
