@@ -142,7 +142,7 @@ public class Car
         }
 
 
-        Info.Status.HorizontalPosition = (float)Info.Status.LaneIndex;
+        Info.Status.HorizontalPosition = Info.Status.LaneIndex;
 
         Info.RigInput.Motor = 1f;
         Info.RigInput.Brake = 0f;

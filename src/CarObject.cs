@@ -424,8 +424,7 @@ public class CarObject : MonoBehaviour
 
         if (Dp_Front != null && Dp_Rear != null)
         {
-            var box = Dp_Front.position.z - Dp_Rear.position.z;
-            _car.Info.Status.BodyLength = box;
+            _car.Info.Status.BodyLength = Dp_Front.position.z - Dp_Rear.position.z;
             _car.Info.Status.FrontLength = Dp_Front.position.z - _chassisMesh.position.z;
         }
 
@@ -434,9 +433,9 @@ public class CarObject : MonoBehaviour
 
     private void UpdateEffectDummyPoints()
     {
-        var _bounds = BodyMeshRenderObj.GetComponent<MeshFilter>().sharedMesh.bounds;
+        var bounds = BodyMeshRenderObj.GetComponent<MeshFilter>().sharedMesh.bounds;
         var z = Mathf.Abs(BodyMeshRenderObj.transform.parent.Find("D_Wheel_FL").localPosition.z);
-        var pos = _bounds.center + Vector3.forward *-1* z;
+        var pos = bounds.center + Vector3.forward *-1* z;
         if (Dp_OriginalPoint != null)
         {
             var bodyTransform = _bodyTransform.Find("Body");
@@ -456,7 +455,7 @@ public class CarObject : MonoBehaviour
             var bodyTransform = _bodyTransform.Find("Body");
             if (bodyTransform != null)
             {
-                Dp_Name.position = new Vector3(Dp_OriginalPoint.position.x, pos.y + _bounds.size.y * 0.7f, pos.z);
+                Dp_Name.position = new Vector3(Dp_OriginalPoint.position.x, pos.y + bounds.size.y * 0.7f, pos.z);
                 Dp_Name.rotation = Quaternion.LookRotation(bodyTransform.forward);
             }
             else
