@@ -1262,3 +1262,185 @@ public class NPCCarManager
 		Instance.AddNPC(curCar, reverse);
     }
 }
+
+class PreloadCarTask : Task
+{
+    public string CarDataName = "";
+    public PreloadCarTask(string carDataName)
+    {
+        CarDataName = carDataName;
+    }
+
+    public override bool Equals(object obj)
+    {
+        PreloadCarTask task = (obj as PreloadCarTask);
+        return (task.CarDataName == CarDataName);
+    }
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+
+    public override void Start()
+    {
+        Root.Instance.AssetMgr.LoadBundleAsync(CarDataName, delegate(LoadObjectResult lor)
+        {
+            PreloadCarTask task = (PreloadCarTask)lor.AsyncState;
+            if (task != null)
+            {
+                task.Request.Progress = 1f;
+                task.Request.IsDone = true;
+            }
+        }, this);
+
+        base.Start();
+    }
+}
+
+class CreateNPCTask : Task
+{
+    public string GUID;
+    public Action<GameCar> CompletedHander;
+    private GameCarSetting _templateSetting;
+    private GameCar.ControllerType _ctrllerType;
+    private Vector3 _position;
+    private Vector3 _direction;
+
+    private bool _isCompleted;
+
+    public CreateNPCTask(GameCarSetting templateSetting, GameCar.ControllerType ctrllerType, Vector3 position, Vector3 direction, Action<GameCar> onCompleted)
+        : base()
+    {
+        _templateSetting = new GameCarSetting(templateSetting);
+        _ctrllerType = ctrllerType;
+        _position = position;
+        _direction = direction;
+        CompletedHander = onCompleted;
+        GUID = System.Guid.NewGuid().ToString();
+    }
+
+    public override bool Equals(object obj)
+    {
+        CreateNPCTask task = (obj as CreateNPCTask);
+        return (task.GUID == GUID);
+    }
+    public override int GetHashCode()
+    {
+        return base.GetHashCode();
+    }
+
+    public override void Start()
+    {
+        base.Start();
+
+        _isCompleted = false;
+
+        GameCarManager.Instance.CreateCar(GUID, _templateSetting,
+            _ctrllerType, NPCCarManager.Instance.NpcRuntimeRoot, _position, _direction,
+            delegate(AsyncResult ar)
+            {
+                if ((string)ar.Param == GUID)
+                {
+                    GameCar car = GameCarManager.Instance.GetCar(GUID);
+                    if (CompletedHander != null)
+                        CompletedHander(car);
+
+                    _isCompleted = true;
+                }
+            });
+    }
+    public override void Update()
+    {
+        base.Update();
+
+        if (_isCompleted)
+        {
+            Request.IsDone = true;
+        }
+    }
+}
+
+public class SpawnNPCInfo
+{
+    public CarSetting TemplateSetting;
+    public GameCar.ControllerType CtrllerType = GameCar.ControllerType.MAX;
+    public int LaneIndex;
+    public RacewayObject RacewayObj;
+    public float RacewayMileage;
+    public bool Reverse;
+    public float Speed;
+
+    private int RacewayMileageIndex;
+    private Vector3 _endDirectin = Vector3.zero;
+
+    private GameObject _spGo;
+
+    public SpawnNPCInfo(CarSetting setting, GameCar.ControllerType ctrllerType,
+        int laneIndex, RacewayObject racewayObj, float racewayMileage, bool reverse, float speed)
+    {
+        TemplateSetting = new CarSetting(setting);
+        CtrllerType = ctrllerType;
+        LaneIndex = laneIndex;
+        RacewayObj = racewayObj;
+        RacewayMileage = racewayMileage;
+        Reverse = reverse;
+        Speed = speed;
+
+        Transform noParent = null;
+        _spGo = Utility.Instance.CreateGameObject(noParent, "SP_NPC[" + RacewayObj.transform.parent.parent.name + "-" + RacewayObj.transform.parent.name
+            + "] " + RacewayMileage);
+        SamplePoint sp = RacewayObj.GetPoint(LaneIndex, RacewayMileage);
+        _spGo.transform.position = sp.Position;
+        PointObject po = _spGo.AddComponent<PointObject>();
+        po.ShowGizmos = true;
+        po.GizmosSize = 4f;
+        po.GizmosColor = Color.green;
+    }
+
+    public void Update()
+    {
+        float distance = Speed / 3.6f * Time.deltaTime;
+
+        SamplePoint sp = CalCurvePoint(distance);
+        if (sp != null)
+            _spGo.transform.position = sp.Position;
+    }
+
+    private SamplePoint CalCurvePoint(float distance)
+    {
+        if (!Reverse)
+            RacewayMileage += distance;
+        else
+            RacewayMileage -= distance;
+
+        if (RacewayMileage >= RacewayObj.TotalMileage)
+        {
+            RacewayObj = RacewayObj.NextRacewayObject;
+            RacewayMileage = 0;
+        }
+        else if (RacewayMileage < 0)
+        {
+            RacewayObj = RacewayObj.LastRacewayObject;
+            RacewayMileage = RacewayObj != null ? RacewayObj.TotalMileage : 0;
+        }
+
+        if (RacewayObj == null)
+            return null;
+
+        RacewayMileageIndex = RacewayObj.MileageRuler.GetNextSamplePointIndex(RacewayMileage) - 1;
+        if (RacewayMileageIndex < 0)
+            RacewayMileageIndex = 0;
+
+        SamplePoint sp = RacewayObj.GetPoint(LaneIndex, RacewayMileage);
+        if (RacewayMileageIndex + 1 == RacewayObj.MileageRuler.LaneSamplePoints.Length - 2)
+        {
+            _endDirectin = sp.Direction;
+        }
+        else if (RacewayMileageIndex + 1 == RacewayObj.MileageRuler.LaneSamplePoints.Length - 1)
+        {
+            sp.Direction = _endDirectin;
+        }
+
+        return sp;
+    }
+}
