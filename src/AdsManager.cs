@@ -118,7 +118,7 @@ public class AdsManager  {
             }
             if (PlayBannerAdCallback != null)
             {
-                PlayBannerAdCallback((int)result);
+                PlayBannerAdCallback(result);
             }
 
         });
@@ -148,10 +148,10 @@ public class AdsManager  {
             {
                 if (RequestBannerAdCallback != null)
                 {
-                    RequestBannerAdCallback((int)result);
+                    RequestBannerAdCallback(result);
                 }
 
-                if ((int)result != 0)
+                if (result != 0)
                 {
                     _requestBannerAdContinue = true;
                     _requestBannerAdCDDeltaTime = CheckAdRequestCD;
@@ -195,7 +195,7 @@ public class AdsManager  {
             }
             if (PlayInterstitialAdCallback != null)
             {
-                PlayInterstitialAdCallback((int)result);
+                PlayInterstitialAdCallback(result);
             }
         });
     }
@@ -211,9 +211,9 @@ public class AdsManager  {
             {
                 if (RequestInterstitialAdCallback != null)
                 {
-                    RequestInterstitialAdCallback((int)result);
+                    RequestInterstitialAdCallback(result);
                 }
-                if ((int)result != 0)
+                if (result != 0)
                 {
                     _requestInterstitialAdContinue = true;
                     _requestInterstitialAdCDDeltaTime = CheckAdRequestCD;
@@ -257,7 +257,7 @@ public class AdsManager  {
             }
             if (PlayVideoAdCallback!=null)
             {
-                PlayVideoAdCallback((int)result);
+                PlayVideoAdCallback(result);
             }
         });
     }
@@ -274,9 +274,9 @@ public class AdsManager  {
             {
                 if (RequestVideoAdCallback!=null)
                 {
-                    RequestVideoAdCallback((int)result);
+                    RequestVideoAdCallback(result);
                 }
-                if ((int)result != 0)
+                if (result != 0)
                 {
                     _requestVideoAdContinue = true;
                     _requestVideoAdCDDeltaTime = CheckAdRequestCD;

@@ -115,7 +115,7 @@ public class CarChangeLaneState : CarState {
 		{
 			_car.StateMgr.CurChangeLaneStatus.ChangedDuration = time + _car.Info.Status.AttrBuff.HandlingAddtion;
 			_car.StateMgr.CurChangeLaneStatus.Stage1_Duration = _car.StateMgr.CurChangeLaneStatus.ChangedDuration * 0.5f;
-			_car.StateMgr.CurChangeLaneStatus.Stage1_AnimValueTo = Mathf.Lerp((float)_car.StateMgr.Direction, 0f, _car.StateMgr.CurChangeLaneStatus.Stage1_Duration / (time + _car.Info.Status.AttrBuff.HandlingAddtion));
+			_car.StateMgr.CurChangeLaneStatus.Stage1_AnimValueTo = Mathf.Lerp(_car.StateMgr.Direction, 0f, _car.StateMgr.CurChangeLaneStatus.Stage1_Duration / (time + _car.Info.Status.AttrBuff.HandlingAddtion));
 			_car.StateMgr.CurChangeLaneStatus.Stage2_Duration = (time + _car.Info.Status.AttrBuff.HandlingAddtion) - _car.StateMgr.CurChangeLaneStatus.Stage1_Duration;
 		}
 		else
@@ -124,7 +124,7 @@ public class CarChangeLaneState : CarState {
 			{
 				_car.StateMgr.CurChangeLaneStatus.ChangedDuration = time + _car.Info.Status.AttrBuff.HandlingAddtion - _car.StateMgr.LastChangeLaneRemainDur;
 				_car.StateMgr.CurChangeLaneStatus.Stage1_Duration = _car.StateMgr.CurChangeLaneStatus.ChangedDuration * 0.3f;
-				_car.StateMgr.CurChangeLaneStatus.Stage1_AnimValueTo = Mathf.Lerp((float)_car.StateMgr.Direction, 0f, (_car.StateMgr.LastChangeLaneRemainDur + _car.StateMgr.CurChangeLaneStatus.Stage1_Duration) / (time + _car.Info.Status.AttrBuff.HandlingAddtion));
+				_car.StateMgr.CurChangeLaneStatus.Stage1_AnimValueTo = Mathf.Lerp(_car.StateMgr.Direction, 0f, (_car.StateMgr.LastChangeLaneRemainDur + _car.StateMgr.CurChangeLaneStatus.Stage1_Duration) / (time + _car.Info.Status.AttrBuff.HandlingAddtion));
 				_car.StateMgr.CurChangeLaneStatus.Stage2_Duration = (time + _car.Info.Status.AttrBuff.HandlingAddtion) - _car.StateMgr.CurChangeLaneStatus.Stage1_Duration;
 			}
 			else

@@ -141,7 +141,7 @@ public class UIShopDlg {
             }, item);
             return;
         }
-        Center.Controller.Shop.Purchase((int)item.CurrencyType, item.CurrencyCount, (ar) =>
+        Center.Controller.Shop.Purchase(item.CurrencyType, item.CurrencyCount, (ar) =>
         {
             ShopData.ShopItem itTemp = (ShopData.ShopItem)ar.Param;
             if (ar.ResultCode == 0)
