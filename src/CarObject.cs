@@ -390,8 +390,7 @@ public class CarObject : MonoBehaviour
 
         if (Dp_Light_FL != null && Dp_Light_RL != null)
         {
-            var box = Dp_Light_FL.position.z - Dp_Light_RL.position.z;
-            _car.Info.Status.BodyLength = box;
+            _car.Info.Status.BodyLength = Dp_Light_FL.position.z - Dp_Light_RL.position.z;
             _car.Info.Status.FrontLength = Dp_Light_FL.position.z - BodyMeshRenderObj.transform.parent.Find("D_Wheel_FL").position.z;
         }
 

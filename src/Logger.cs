@@ -305,14 +305,14 @@ public class Logger : MonoBehaviour
         GUILayout.Label("FPS : " + framerate);
         if (Application.platform == RuntimePlatform.WindowsEditor)
         {
-            GUILayout.Label("Total Reserved Memory : " + (float)Profiler.GetTotalReservedMemory() / MB_SIZE + " MB");
-            GUILayout.Label("Total Allocated Memory : " + (float)Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
-            GUILayout.Label("Mono Heap Size : " + (float)Profiler.GetMonoHeapSize() / MB_SIZE + " MB");
-            GUILayout.Label("Mono Used Size : " + (float)Profiler.GetMonoUsedSize() / MB_SIZE + " MB");
+            GUILayout.Label("Total Reserved Memory : " + Profiler.GetTotalReservedMemory() / MB_SIZE + " MB");
+            GUILayout.Label("Total Allocated Memory : " + Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
+            GUILayout.Label("Mono Heap Size : " + Profiler.GetMonoHeapSize() / MB_SIZE + " MB");
+            GUILayout.Label("Mono Used Size : " + Profiler.GetMonoUsedSize() / MB_SIZE + " MB");
         }
         else
         {
-            GUILayout.Label("Memory : " + (float)Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
+            GUILayout.Label("Memory : " + Profiler.GetTotalAllocatedMemory() / MB_SIZE + " MB");
         }
 
         GUILayout.EndArea();
